@@ -1,0 +1,79 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Renbevia.Modules.Specification.Dtos;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Renbevia.Modules.Specification.Dtos
+{
+    /// <summary>
+    /// Maps each rule or transfer-object type to a "$type" tag so the abstract base can be read
+    /// back as the right concrete type.
+    /// </summary>
+    public class SpecificationJsonConverter : JsonConverter
+    {
+        private const string TYPE_FIELD = "$type";
+
+        public override bool CanConvert(Type typeToConvert)
+        {
+            // Claims a requested type if any listed type is it or derives from it.
+            return SupportedTypes
+                .Any(t => t.Item2 == typeToConvert || t.Item2.IsSubclassOf(typeToConvert));
+        }
+
+        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+        {
+            string typeName;
+            JToken jToken = JToken.Load(reader);
+            
+            // A JSON null yields null rather than an error.
+            if (jToken is JValue && ((JValue)jToken).Type == JTokenType.Null)
+            {
+                return null;
+            }
+
+            if (jToken is JObject jObject)
+            {
+                if (jObject[TYPE_FIELD] == null)
+                {
+                    throw new Exception("Missing discriminator field '$type'");
+                }
+
+                typeName = jObject[TYPE_FIELD].Value<string>();
+
+                // Each tag appears twice, once for a rule and once for its transfer object, so the
+                // requested base type picks between them. First throws if no listed type matches.
+                var type = SupportedTypes.First(t => t.Item1 == typeName && t.Item2.IsSubclassOf(objectType));
+                // Deserializes without the passed serializer so this converter is not invoked
+                // again for the concrete type, but the caller's settings are not applied either.
+                return JsonConvert.DeserializeObject(jToken.ToString(), type.Item2);
+            }
+            else
+            {
+                throw new InvalidOperationException("Cannot read json. JToken = " + jToken);
+            }
+        }
+
+        public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+        {
+            JObject jo = JObject.FromObject(value);
+            // Only exact runtime types are written. An unlisted subclass makes First throw.
+            var type = SupportedTypes.First(t => t.Item2 == value.GetType());
+            jo[TYPE_FIELD] = type.Item1;
+            jo.WriteTo(writer);
+        }
+
+        private static readonly List<Tuple<string, Type>> SupportedTypes = new()
+        {
+            Tuple.Create("ComparisonSpecification", typeof(ComparisonSpecification)),
+            Tuple.Create("BooleanSpecification", typeof(BooleanSpecification)),
+            Tuple.Create("TrueSpecification", typeof(TrueSpecification)),
+            Tuple.Create("FalseSpecification", typeof(FalseSpecification)),
+            Tuple.Create("ComparisonSpecification", typeof(ComparisonSpecificationDto)),
+            Tuple.Create("BooleanSpecification", typeof(BooleanSpecificationDto)),
+            Tuple.Create("TrueSpecification", typeof(TrueSpecificationDto)),
+            Tuple.Create("FalseSpecification", typeof(FalseSpecificationDto))
+        };
+    }
+}

@@ -1,0 +1,30 @@
+namespace Renbevia.Modules.Specification;
+
+/// <summary>
+/// Outcome of building a specification: either Success with the result or Error with a message.
+/// </summary>
+public class SpecificationCreateResult
+{
+    public class Success : SpecificationCreateResult
+    {
+        public SpecificationBase Result;
+        public Success(SpecificationBase specification)
+        {
+            Result = specification;
+        }
+    }
+
+    public class Error : SpecificationCreateResult
+    {
+        public string ErrorMessage { get; set; }
+        public Error(string error)
+        {
+            ErrorMessage = error;
+        }
+
+        public override string ToString()
+        {
+            return "Specification creation failed: " + ErrorMessage;
+        }
+    }
+}

@@ -1,0 +1,45 @@
+using LanguageExt;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+using Newtonsoft.Json.Linq;
+
+namespace Renbevia.Shared;
+
+public class OptionCreationConverter<T> : CustomCreationConverter<Option<T>>
+{
+    public override object ReadJson(
+        JsonReader reader,
+        Type objectType,
+        object? existingValue,
+        JsonSerializer serializer)
+    {
+        // The whole token is loaded first, so JSON null can be told apart before T is
+        // deserialized.
+        var jToken = JToken.Load(reader);
+        if (jToken.Type == JTokenType.Null)
+        {
+            return Option<T>.None;
+        }
+        
+        var value = serializer.Deserialize<T>(jToken.CreateReader())!;
+        
+        return Option<T>.Some(value);
+    }
+
+    public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+    {
+        // Any value other than Option<T> throws instead of being written.
+        var option = value switch
+        {
+            Option<T> some => some,
+            _ => throw new InvalidOperationException("Expected an Option<T> object.")
+        };
+
+        // None is written as JSON null, which ReadJson turns back into None.
+        option.Match(
+            v => serializer.Serialize(writer, v),
+            writer.WriteNull);
+    }
+
+    public override Option<T> Create(Type objectType) => Option<T>.None;
+}
