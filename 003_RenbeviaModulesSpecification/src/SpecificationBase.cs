@@ -7,7 +7,7 @@ namespace Renbevia.Modules.Specification;
 /// Base specification. Tree node in an immutable specification.
 /// Specification are used as query object in Renbevia, including by SubscriptionBoxes.
 /// </summary>
-public abstract class SpecificationBase : ISpecificationVisitable
+public abstract partial class SpecificationBase : ISpecificationVisitable
 {
     /**
      * This is required in some cases for discriminating ICriterion.

@@ -2,7 +2,7 @@ namespace Renbevia.Modules.Specification;
 
 using Newtonsoft.Json.Linq;
 
-public static class SpecificationHelpers
+public static partial class SpecificationHelpers
 {
     /// <summary>
     /// Fills in only comparisons whose Variable equals varName; the rebuilt comparison carries no
@@ -34,22 +34,6 @@ public static class SpecificationHelpers
                 return TrueSpecification.INSTANCE;
             }
             return compSpec;
-        });
-    }
-
-    public static SpecificationBase AssignVariables(this SpecificationBase entitySpecification, VariableAssignment variableAssignments)
-    {
-        return entitySpecification.Map<ComparisonSpecification>((compSpec) =>
-        {
-            // Unassigned variables are left in place for a later pass.
-            if (compSpec.Variable == null || !variableAssignments.IsAssigned(compSpec.Variable))
-            {
-                return compSpec;
-            }
-            else
-            {
-                return ComparisonSpecification.WithObjectValue(compSpec.FieldName, compSpec.ComparisonOperator, variableAssignments.GetValueOf(compSpec.Variable));
-            }
         });
     }
 }

@@ -4,7 +4,7 @@ namespace Renbevia.Modules.Specification;
 /// Comparisons without a variable, or with an unassigned one, come back unchanged. Assigned ones
 /// are rebuilt from field, operator and the assigned value alone.
 /// </summary>
-public static class SpecificationHelpers
+public static partial class SpecificationHelpers
 {
     /// <summary>
     /// Takes a Specification and produces a new Specification with all variables assigned according to a mapping

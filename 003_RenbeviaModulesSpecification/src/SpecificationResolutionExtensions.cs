@@ -21,7 +21,7 @@ public static class SpecificationResolutionExtensions
                 var left = booleanSpecification.LeftSpecification.ToResolved();
                 return left.SelectMany(left =>
                     booleanSpecification.RightSpecification.ToResolved(),
-                    (left, right) => new ResolvedBooleanSpecification(left, right, booleanSpecification.SpecOperator));
+                    (left, right) => (ResolvedSpecification)new ResolvedBooleanSpecification(left, right, booleanSpecification.SpecOperator));
             case ComparisonSpecification comparisonSpecification:
                 // Variables must already be assigned and functions evaluated. The variable check
                 // comes first, so a node with both problems reports the variable.

@@ -4,18 +4,6 @@ using Renbevia.Shared;
 namespace Renbevia.Modules.Specification;
 
 /// <summary>
-/// Result of a solve; when Solved is false from exhausting the search, VariableAssignments and
-/// Outputs are left null.
-/// </summary>
-public class SpecificationSolution {
-    public bool Solved { get; set; }
-
-    public VariableAssignment VariableAssignments { get; set; }
-
-    public List<SpecificationOutput> Outputs { get; set; }
-}
-
-/// <summary>
 /// Backtracking search: each stack entry is one full assignment vector, indexed like allVariables,
 /// binding one more variable per step.
 /// </summary>
@@ -206,7 +194,7 @@ public class SpecificationSolver : ISpecificationSolver {
     /// </summary>
     private static string[] GetAllVariables(SpecificationBase spec) {
         return spec.Fold(new HashSet<string>(), (acc, cur) => {
-                                                    if (cur is ComparisonSpecification { ComparisonOperator: EComparisonOperators.Equal, Variable: { } variable }) {
+                                                    if (cur is ComparisonSpecification { ComparisonOperator: EComparisonOperators.EQ, Variable: { } variable }) {
                                                         acc.Add(variable);
                                                     }
 

@@ -252,7 +252,7 @@ namespace Renbevia.Shared
                 // "content-abc/logo.png".
                 if (HasRelativeSegment(filePath))
                 {
-                    return Err.Create(UploadPublicFileError.Unknown, "Invalid file name", nameof(command.FileName));
+                    return Err.Create(UploadPublicFileError.Unknown, "Invalid file name", [nameof(command.FileName)]);
                 }
 
                 // "$web" is the container that the storage static website serves from.
@@ -265,7 +265,7 @@ namespace Renbevia.Shared
             catch (Exception ex)
             {
                 // No exception leaves the handler; every failure becomes an Unknown error.
-                return Err.Create(UploadPublicFileError.Unknown, ex.Message, nameof(command.FileContents));
+                return Err.Create(UploadPublicFileError.Unknown, ex.Message, [nameof(command.FileContents)]);
             }
         }
 

@@ -6,7 +6,7 @@ namespace Renbevia.Sdk.Data;
 /// <summary>
 /// Check Success or the runtime type, then cast to reach Entity or StatusCode and Message.
 /// </summary>
-public abstract class RenbeviaEntityResult<TEntity>
+public abstract partial class RenbeviaEntityResult<TEntity>
 {
     public class SuccessRenbeviaEntityResult : RenbeviaEntityResult <TEntity>
     {
@@ -22,7 +22,7 @@ public abstract class RenbeviaEntityResult<TEntity>
         public TEntity Entity { get; set; }
     }
 
-    public class ErrorRenbeviaEntityResult : RenbeviaEntityResult <TEntity>
+    public partial class ErrorRenbeviaEntityResult : RenbeviaEntityResult <TEntity>
     {
         public ErrorRenbeviaEntityResult(HttpStatusCode statusCode, string message)
         {

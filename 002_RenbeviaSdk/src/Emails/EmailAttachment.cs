@@ -5,7 +5,3 @@ namespace Renbevia.Sdk.Emails;
 /// </summary>
 public sealed record RawEmailAttachment(string Name, string ContentType, byte[] Content) : EmailAttachment(Name);
 
-/// <summary>
-/// Name defaults to null when it isn't given.
-/// </summary>
-public abstract record EmailAttachment(string Name = null);

@@ -10,7 +10,7 @@ public abstract record ErrorResult
   /// When no message is given, Message is left null.
   /// </summary>
   public static ErrorResult<TErr> Create<TErr>(TErr status)
-    => new(status, null);
+    => new(status, (string?)null);
 
   public static ErrorResult<TErr> Create<TErr>(TErr status, string? message)
     => new(status, message);

@@ -1,7 +1,6 @@
 using System.Text.RegularExpressions;
 using LanguageExt;
 using Renbevia.Shared.Validation;
-using static Renbevia.Shared.Validation.ValidationExtensions;
 using static LanguageExt.Prelude;
 
 namespace TalneRia.Shared.FileManagement;
