@@ -1,0 +1,14 @@
+#!/usr/bin/env bash
+# Builds everything and runs every test. Run from the repository root: ./test.sh
+set -euo pipefail
+cd "$(dirname "$0")"
+
+dotnet build TalneRia.slnx
+set +e
+dotnet test TalneRia.slnx --no-build 2>&1 | tee /tmp/talneria-test.log
+status=${PIPESTATUS[0]}
+set -e
+# One closing line for the whole run: "N passed, N failed".
+awk '/Failed: *[0-9]+, Passed: *[0-9]+/ { gsub(/,/, ""); for (i = 1; i <= NF; i++) { if ($i == "Failed:") f += $(i+1); if ($i == "Passed:") p += $(i+1) } }
+     END { printf "%d passed, %d failed\n", p, f }' /tmp/talneria-test.log
+exit $status
