@@ -3,6 +3,7 @@ var examples = new Dictionary<string, Func<string[], Task<int>>>
 {
     ["file-ops"] = TalneRiaSharedExample.FileOps,
     ["version"] = TalneRiaSharedExample.Version,
+    ["spec"] = SpecificationParserExample.Spec,
 };
 
 if (args.Length == 0 || !examples.TryGetValue(args[0], out var example))

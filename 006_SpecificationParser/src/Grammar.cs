@@ -49,8 +49,8 @@ namespace Specification.Parser
         /// Null checks are encoded as Equal/NotEqual against the JSON text "null", matching how
         /// JsonValueParser stores values.
         /// </summary>
-        public static readonly TokenListParser<SpecTokens, ComparisonSpecification> IsNullParser = Token.EqualTo(SpecTokens.Operator_ISNULL).Select(op => new ComparisonSpecification{ ComparisonOperator = EComparisonOperators.Equal, Value = "null" });
-        public static readonly TokenListParser<SpecTokens, ComparisonSpecification> IsNotNullParser = Token.EqualTo(SpecTokens.Operator_ISNOTNULL).Select(op => new ComparisonSpecification { ComparisonOperator = EComparisonOperators.NotEqual, Value = "null" });
+        public static readonly TokenListParser<SpecTokens, ComparisonSpecification> IsNullParser = Token.EqualTo(SpecTokens.Operator_ISNULL).Select(op => new ComparisonSpecification{ ComparisonOperator = EComparisonOperators.EQ, Value = "null" });
+        public static readonly TokenListParser<SpecTokens, ComparisonSpecification> IsNotNullParser = Token.EqualTo(SpecTokens.Operator_ISNOTNULL).Select(op => new ComparisonSpecification { ComparisonOperator = EComparisonOperators.NEQ, Value = "null" });
 
         /// <summary>
         /// Each alternative matches exactly one token kind, so their order does not matter. Any
@@ -89,22 +89,22 @@ namespace Specification.Parser
                 (op, var) => new ComparisonSpecification {
                     ComparisonOperator = op switch
                     {
-                        Token<SpecTokens> v when v.Kind == SpecTokens.Operator_EQ => EComparisonOperators.Equal,
-                        Token<SpecTokens> v when v.Kind == SpecTokens.Operator_NEQ => EComparisonOperators.NotEqual,
-                        Token<SpecTokens> v when v.Kind == SpecTokens.Operator_IN => EComparisonOperators.ContainedIn,
-                        Token<SpecTokens> v when v.Kind == SpecTokens.Operator_NIN => EComparisonOperators.NotContainedIn,
-                        Token<SpecTokens> v when v.Kind == SpecTokens.Operator_GT => EComparisonOperators.GreaterThan,
-                        Token<SpecTokens> v when v.Kind == SpecTokens.Operator_LT => EComparisonOperators.LessThan,
-                        Token<SpecTokens> v when v.Kind == SpecTokens.Operator_GEQ => EComparisonOperators.GreaterOrEqualThan,
-                        Token<SpecTokens> v when v.Kind == SpecTokens.Operator_LEQ => EComparisonOperators.LessOrEqualThan,
-                        Token<SpecTokens> v when v.Kind == SpecTokens.Operator_BAND => EComparisonOperators.BinaryAnd,
-                        Token<SpecTokens> v when v.Kind == SpecTokens.Operator_BOR => EComparisonOperators.BinaryOr,
-                        Token<SpecTokens> v when v.Kind == SpecTokens.Operator_BXOR => EComparisonOperators.BinaryXor,
-                        Token<SpecTokens> v when v.Kind == SpecTokens.Operator_STRCON => EComparisonOperators.StringContains,
-                        Token<SpecTokens> v when v.Kind == SpecTokens.Operator_STRSTART => EComparisonOperators.StringStart,
-                        Token<SpecTokens> v when v.Kind == SpecTokens.Operator_STREND => EComparisonOperators.StringEnd,
-                        Token<SpecTokens> v when v.Kind == SpecTokens.Operator_STREQ => EComparisonOperators.StringEqual,
-                        Token<SpecTokens> v when v.Kind == SpecTokens.Operator_BETWEEN => EComparisonOperators.Between,
+                        Token<SpecTokens> v when v.Kind == SpecTokens.Operator_EQ => EComparisonOperators.EQ,
+                        Token<SpecTokens> v when v.Kind == SpecTokens.Operator_NEQ => EComparisonOperators.NEQ,
+                        Token<SpecTokens> v when v.Kind == SpecTokens.Operator_IN => EComparisonOperators.IN,
+                        Token<SpecTokens> v when v.Kind == SpecTokens.Operator_NIN => EComparisonOperators.NIN,
+                        Token<SpecTokens> v when v.Kind == SpecTokens.Operator_GT => EComparisonOperators.GT,
+                        Token<SpecTokens> v when v.Kind == SpecTokens.Operator_LT => EComparisonOperators.LT,
+                        Token<SpecTokens> v when v.Kind == SpecTokens.Operator_GEQ => EComparisonOperators.GEQ,
+                        Token<SpecTokens> v when v.Kind == SpecTokens.Operator_LEQ => EComparisonOperators.LEQ,
+                        Token<SpecTokens> v when v.Kind == SpecTokens.Operator_BAND => EComparisonOperators.BAND,
+                        Token<SpecTokens> v when v.Kind == SpecTokens.Operator_BOR => EComparisonOperators.BOR,
+                        Token<SpecTokens> v when v.Kind == SpecTokens.Operator_BXOR => EComparisonOperators.BXOR,
+                        Token<SpecTokens> v when v.Kind == SpecTokens.Operator_STRCON => EComparisonOperators.STRCON,
+                        Token<SpecTokens> v when v.Kind == SpecTokens.Operator_STRSTART => EComparisonOperators.STRSTART,
+                        Token<SpecTokens> v when v.Kind == SpecTokens.Operator_STREND => EComparisonOperators.STREND,
+                        Token<SpecTokens> v when v.Kind == SpecTokens.Operator_STREQ => EComparisonOperators.STREQ,
+                        Token<SpecTokens> v when v.Kind == SpecTokens.Operator_BETWEEN => EComparisonOperators.BETWEEN,
                         _ => throw new InvalidOperationException("Only binary operators allowed as comparison")
                     },
                     Variable = var.variable,
@@ -137,22 +137,22 @@ namespace Specification.Parser
                 .SelectMany(openSquareBracket => Operators, (openSquareBracket, op) => (openSquareBracket: openSquareBracket, op: op))
                 .SelectMany(a => LegacyValue, (a, value) => ComparisonSpecification.WithObjectValue(null, a.op.Kind switch
                 {
-                    SpecTokens.Operator_EQ => EComparisonOperators.Equal,
-                    SpecTokens.Operator_NEQ => EComparisonOperators.NotEqual,
-                    SpecTokens.Operator_IN => EComparisonOperators.ContainedIn,
-                    SpecTokens.Operator_NIN => EComparisonOperators.NotContainedIn,
-                    SpecTokens.Operator_GT => EComparisonOperators.GreaterThan,
-                    SpecTokens.Operator_LT => EComparisonOperators.LessThan,
-                    SpecTokens.Operator_GEQ => EComparisonOperators.GreaterOrEqualThan,
-                    SpecTokens.Operator_LEQ => EComparisonOperators.LessOrEqualThan,
-                    SpecTokens.Operator_BAND => EComparisonOperators.BinaryAnd,
-                    SpecTokens.Operator_BOR => EComparisonOperators.BinaryOr,
-                    SpecTokens.Operator_BXOR => EComparisonOperators.BinaryXor,
-                    SpecTokens.Operator_STRCON => EComparisonOperators.StringContains,
-                    SpecTokens.Operator_STRSTART => EComparisonOperators.StringStart,
-                    SpecTokens.Operator_STREND => EComparisonOperators.StringEnd,
-                    SpecTokens.Operator_STREQ => EComparisonOperators.StringEqual,
-                    SpecTokens.Operator_BETWEEN => EComparisonOperators.Between,
+                    SpecTokens.Operator_EQ => EComparisonOperators.EQ,
+                    SpecTokens.Operator_NEQ => EComparisonOperators.NEQ,
+                    SpecTokens.Operator_IN => EComparisonOperators.IN,
+                    SpecTokens.Operator_NIN => EComparisonOperators.NIN,
+                    SpecTokens.Operator_GT => EComparisonOperators.GT,
+                    SpecTokens.Operator_LT => EComparisonOperators.LT,
+                    SpecTokens.Operator_GEQ => EComparisonOperators.GEQ,
+                    SpecTokens.Operator_LEQ => EComparisonOperators.LEQ,
+                    SpecTokens.Operator_BAND => EComparisonOperators.BAND,
+                    SpecTokens.Operator_BOR => EComparisonOperators.BOR,
+                    SpecTokens.Operator_BXOR => EComparisonOperators.BXOR,
+                    SpecTokens.Operator_STRCON => EComparisonOperators.STRCON,
+                    SpecTokens.Operator_STRSTART => EComparisonOperators.STRSTART,
+                    SpecTokens.Operator_STREND => EComparisonOperators.STREND,
+                    SpecTokens.Operator_STREQ => EComparisonOperators.STREQ,
+                    SpecTokens.Operator_BETWEEN => EComparisonOperators.BETWEEN,
                     _ => throw new InvalidOperationException("Only binary operators allowed as comparison")
                 }, value));
 
@@ -181,13 +181,13 @@ namespace Specification.Parser
                 .Or(LeafExpression);
 
         public static readonly TokenListParser<SpecTokens, SpecificationBase> AndExpressionParser =
-            Parse.Chain(Token.EqualTo(SpecTokens.BoolOperator_AND), Term, (_, left, right) => new BooleanSpecification { LeftSpecification = left, RightSpecification = right, SpecOperator = EBooleanOperators.And });
+            Parse.Chain(Token.EqualTo(SpecTokens.BoolOperator_AND), Term, (_, left, right) => new BooleanSpecification { LeftSpecification = left, RightSpecification = right, SpecOperator = EBooleanOperators.AND });
         /// <summary>
         /// OR chains AND expressions, so AND binds tighter and both are left-associative. For
         /// example, "a &amp;&amp; b || c &amp;&amp; d" becomes Or(And(a, b), And(c, d)).
         /// </summary>
         public static readonly TokenListParser<SpecTokens, SpecificationBase> OrExpressionParser =
-            Parse.Chain(Token.EqualTo(SpecTokens.BoolOperator_OR), AndExpressionParser, (_, left, right) => new BooleanSpecification { LeftSpecification = left, RightSpecification = right, SpecOperator = EBooleanOperators.Or });
+            Parse.Chain(Token.EqualTo(SpecTokens.BoolOperator_OR), AndExpressionParser, (_, left, right) => new BooleanSpecification { LeftSpecification = left, RightSpecification = right, SpecOperator = EBooleanOperators.OR });
 
         /// <summary>
         /// Every token must be consumed, so trailing input after a complete expression is a parse
