@@ -4,6 +4,7 @@ var examples = new Dictionary<string, Func<string[], Task<int>>>
     ["file-ops"] = TalneRiaSharedExample.FileOps,
     ["version"] = TalneRiaSharedExample.Version,
     ["spec"] = SpecificationParserExample.Spec,
+    ["match"] = SpecificationExample.Match,
 };
 
 if (args.Length == 0 || !examples.TryGetValue(args[0], out var example))

@@ -1,5 +1,7 @@
 using System.ComponentModel.DataAnnotations.Schema;
 using LanguageExt;
+using Newtonsoft.Json;
+using Renbevia.Modules.Specification.Dtos;
 
 namespace Renbevia.Modules.Specification;
 
@@ -34,10 +36,12 @@ public class BooleanSpecification : SpecificationBase
     /// </summary>
     [ForeignKey("LeftSpecification")] public int LeftSpecificationId { get; set; }
 
+    [JsonConverter(typeof(SpecificationJsonConverter))]
     public SpecificationBase LeftSpecification { get; set; }
 
     [ForeignKey("RightSpecification")] public int RightSpecificationId { get; set; }
 
+    [JsonConverter(typeof(SpecificationJsonConverter))]
     public SpecificationBase RightSpecification { get; set; }
 
     /// <summary>
