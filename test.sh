@@ -1,7 +1,16 @@
 #!/usr/bin/env bash
-# Builds everything and runs every test. Run from the repository root: ./test.sh
+# Builds everything and runs every test, starting what the tests need. Run from the repository
+# root: ./test.sh
 set -euo pipefail
 cd "$(dirname "$0")"
+
+# Azurite (blob storage for Renbevia.Shared), from the npm registry.
+[ -x node_modules/.bin/azurite-blob ] || npm ci --no-audit --no-fund
+azurite_dir=$(mktemp -d)
+node_modules/.bin/azurite-blob --silent --location "$azurite_dir" --blobHost 127.0.0.1 --blobPort 10000 \
+  --skipApiVersionCheck --disableTelemetry &
+azurite_pid=$!
+trap 'kill $azurite_pid 2>/dev/null || true; rm -rf "$azurite_dir"' EXIT
 
 dotnet build TalneRia.slnx
 set +e

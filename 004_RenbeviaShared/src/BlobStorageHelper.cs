@@ -161,8 +161,11 @@ namespace Renbevia.Shared
         public async Task<string> UploadBlob(string containerName, string fileName, Stream stream,
             string contentType)
         {
+            // A retry after creating the container reads the stream again from the same start.
+            var start = stream.CanSeek ? stream.Position : 0;
             var blobUrl = await WithContainerRetry(containerName, async (container) =>
             {
+                if (stream.CanSeek) stream.Position = start;
                 BlobClient blobClient = container.GetBlobClient(fileName);
 
                 BlobHttpHeaders? options = new()
