@@ -5,6 +5,7 @@ var examples = new Dictionary<string, Func<string[], Task<int>>>
     ["version"] = TalneRiaSharedExample.Version,
     ["spec"] = SpecificationParserExample.Spec,
     ["match"] = SpecificationExample.Match,
+    ["blob"] = RenbeviaSharedExample.Blob,
 };
 
 if (args.Length == 0 || !examples.TryGetValue(args[0], out var example))

@@ -26,6 +26,9 @@ public class OptionCreationConverter<T> : CustomCreationConverter<Option<T>>
         return Option<T>.Some(value);
     }
 
+    // CustomCreationConverter only reads by default; this one writes its Option<T> too.
+    public override bool CanWrite => true;
+
     public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
     {
         // Any value other than Option<T> throws instead of being written.
