@@ -6,6 +6,7 @@ var examples = new Dictionary<string, Func<string[], Task<int>>>
     ["spec"] = SpecificationParserExample.Spec,
     ["match"] = SpecificationExample.Match,
     ["blob"] = RenbeviaSharedExample.Blob,
+    ["sdk"] = RenbeviaSdkExample.Sdk,
 };
 
 if (args.Length == 0 || !examples.TryGetValue(args[0], out var example))
