@@ -21,6 +21,7 @@ public static class StandIn
         builder.Services.AddSingleton<Accounts>();
         builder.Services.AddSingleton<DataStore>();
         builder.Services.AddSingleton<GatewayStore>();
+        builder.Services.AddSignalR();
 
         var app = builder.Build();
         app.MapAuthRoutes();

@@ -1,7 +1,7 @@
 using System.Drawing.Printing;
 using Akka.Actor;
 using TalneRia.Client.Actors;
-using TalneRia.Client.Actors.ActorMessages.CommandSupervisorMessages;
+using static TalneRia.Client.Actors.ActorMessages.CommandSupervisorMessages;
 using TalneRia.Client.Commands;
 
 namespace TalneRia.Client.CommandActors.DriverlessActors

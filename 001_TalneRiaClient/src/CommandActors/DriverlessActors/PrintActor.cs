@@ -1,7 +1,7 @@
 using System.Drawing.Printing;
 using Akka.Actor;
 using TalneRia.Client.Actors;
-using TalneRia.Client.Actors.ActorMessages.CommandSupervisorMessages;
+using static TalneRia.Client.Actors.ActorMessages.CommandSupervisorMessages;
 using TalneRia.Client.CommandActors.CommonActors;
 using TalneRia.Client.Commands;
 
@@ -45,6 +45,7 @@ public class PrintActor : ReceiveActor, ICommandActor<PrintCommand>
                 // once the page is drawn.
                 using var img = System.Drawing.Image.FromStream(new MemoryStream(imageBytes));
                 var bounds = eventArgs.PageSettings.PrintableArea;
+                if (bounds.IsEmpty) bounds = eventArgs.PageBounds;
 
                 var (x, y, scaledWidth, scaledHeight) = CalculateTopLeftPosition(img, bounds);
 

@@ -6,7 +6,7 @@ using Microsoft.AspNetCore.Html;
 using Newtonsoft.Json.Linq;
 using Serilog;
 using TalneRia.Client.Actors;
-using TalneRia.Client.Actors.ActorMessages.CommandSupervisorMessages;
+using static TalneRia.Client.Actors.ActorMessages.CommandSupervisorMessages;
 using TalneRia.Client.CommandActors.Htmx.ActorMessages.DriverMessages;
 using TalneRia.Client.CommandActors.Htmx.CommandActors.Bases;
 using TalneRia.Client.Commands;

@@ -4,7 +4,7 @@ using Akka.Actor;
 using Akka.DependencyInjection;
 using Serilog;
 using TalneRia.Client.Actors;
-using TalneRia.Client.Actors.ActorMessages.CommandSupervisorMessages;
+using static TalneRia.Client.Actors.ActorMessages.CommandSupervisorMessages;
 using TalneRia.Client.Commands;
 using TalneRia.Client.CommandActors.Htmx.ActorMessages.DisplayMarkupMessages;
 using TalneRia.Client.CommandActors.Htmx.ActorMessages.DriverMessages;

@@ -7,7 +7,7 @@ using Microsoft.Extensions.Options;
 using Newtonsoft.Json.Linq;
 using Serilog;
 using TalneRia.Client.Actors.ActorMessages;
-using TalneRia.Client.Actors.ActorMessages.CommandSupervisorMessages;
+using static TalneRia.Client.Actors.ActorMessages.CommandSupervisorMessages;
 using TalneRia.Client.CommandActors.WinWeigh.ActorMessages.CommandHandlingMessages;
 using TalneRia.Client.CommandActors.WinWeigh.ActorMessages.CommandMessages;
 using TalneRia.Client.CommandActors.WinWeigh.Driver;

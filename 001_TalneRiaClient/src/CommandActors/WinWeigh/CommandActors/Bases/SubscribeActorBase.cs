@@ -1,7 +1,7 @@
 using Akka.Actor;
 using Newtonsoft.Json.Linq;
 using TalneRia.Client.Actors;
-using TalneRia.Client.Actors.ActorMessages.CommandSupervisorMessages;
+using static TalneRia.Client.Actors.ActorMessages.CommandSupervisorMessages;
 using TalneRia.Client.CommandActors.WinWeigh.ActorMessages.CommandHandlingMessages;
 using TalneRia.Client.CommandActors.WinWeigh.ActorMessages.CommandMessages;
 using TalneRia.Client.CommandActors.WinWeigh.Driver;

@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 using Akka.Actor;
 using Newtonsoft.Json.Linq;
 using TalneRia.Client.Actors;
-using TalneRia.Client.Actors.ActorMessages.CommandSupervisorMessages;
+using static TalneRia.Client.Actors.ActorMessages.CommandSupervisorMessages;
 using TalneRia.Client.CommandActors.WinWeigh.ActorMessages.CommandHandlingMessages;
 using TalneRia.Client.CommandActors.WinWeigh.ActorMessages.CommandMessages;
 using TalneRia.Client.Commands;

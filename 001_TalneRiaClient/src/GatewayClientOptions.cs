@@ -1,0 +1,26 @@
+namespace TalneRia.Client;
+
+/// <summary>
+/// The "GatewayClient" settings of appsettings.json.
+/// </summary>
+public class GatewayClientOptions
+{
+    public const string SectionName = "GatewayClient";
+
+    /// <summary>
+    /// The gateway server's base URL (its hub is ServerUrl + "gateway-hub") and the API key the
+    /// client signs in with; a GatewayTargets entry chosen with -e/-p takes their place.
+    /// </summary>
+    public string ServerUrl { get; set; } = "";
+    public string ApiKey { get; set; } = "";
+
+    /// <summary>
+    /// Seconds between the health checks that report the running commands.
+    /// </summary>
+    public int HealthCheckIntervalSeconds { get; set; } = 30;
+
+    /// <summary>
+    /// When set, ShowMessage leaves the display's CHARS parameter as it is.
+    /// </summary>
+    public bool DisableCharsOptimization { get; set; }
+}
