@@ -4,13 +4,26 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 
+# CUPS with a PDF printer "PDF" (PDFs land in ~/PDF) and libgdiplus, for the client's printer
+# commands; installed from Debian's packages when missing.
+if ! command -v cupsd >/dev/null || [ ! -e /usr/lib/libgdiplus.so ] || [ ! -e /usr/lib/cups/backend/cups-pdf ]; then
+  apt-get update && DEBIAN_FRONTEND=noninteractive apt-get install -y --no-install-recommends libgdiplus cups printer-driver-cups-pdf
+fi
+cupsd_pid=""
+if ! lpstat -r >/dev/null 2>&1; then
+  /usr/sbin/cupsd -f &
+  cupsd_pid=$!
+  for _ in $(seq 50); do lpstat -r >/dev/null 2>&1 && break; sleep 0.2; done
+fi
+lpstat -p PDF >/dev/null 2>&1 || lpadmin -p PDF -E -v cups-pdf:/ -m lsb/usr/cups-pdf/CUPS-PDF_opt.ppd
+
 # Azurite (blob storage for Renbevia.Shared), from the npm registry.
 [ -x node_modules/.bin/azurite-blob ] || npm ci --no-audit --no-fund
 azurite_dir=$(mktemp -d)
 node_modules/.bin/azurite-blob --silent --location "$azurite_dir" --blobHost 127.0.0.1 --blobPort 10000 \
   --skipApiVersionCheck --disableTelemetry &
 azurite_pid=$!
-trap 'kill $azurite_pid 2>/dev/null || true; rm -rf "$azurite_dir"' EXIT
+trap 'kill $azurite_pid $cupsd_pid 2>/dev/null || true; rm -rf "$azurite_dir"' EXIT
 
 dotnet build TalneRia.slnx
 set +e
