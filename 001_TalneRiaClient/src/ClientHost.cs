@@ -1,7 +1,10 @@
 using Akka.Actor;
 using Akka.DependencyInjection;
 using Serilog;
+using Akka.Configuration;
 using TalneRia.Client.Actors;
+using TalneRia.Client.CommandActors.WinWeigh.ActorMessages.CommandMessages;
+using TalneRia.Client.CommandActors.WinWeigh.Driver;
 using TalneRia.Client.Http;
 
 namespace TalneRia.Client;
@@ -11,6 +14,10 @@ namespace TalneRia.Client;
 /// </summary>
 public static class ClientHost
 {
+    public static readonly Config ActorConfig = ConfigurationFactory.ParseString($$"""
+        {{WinWeighDriver.MailboxName}}.mailbox-type = "{{typeof(WinWeighDriverMailbox).AssemblyQualifiedName}}"
+        """);
+
     /// <summary>
     /// Takes -e/--environment and -p/--project (a GatewayTargets entry from user secrets); without
     /// them the GatewayClient ServerUrl and ApiKey of appsettings.json are used. Throws
@@ -41,12 +48,14 @@ public static class ClientHost
         builder.Services.AddFileTransferHttpClient();
         builder.Services.AddSingleton<ICommandActorCreator, CommandActorCreator>();
         builder.Services.AddSingleton(services => ActorSystem.Create("talneria-client",
-            BootstrapSetup.Create().And(DependencyResolverSetup.Create(services))));
+            BootstrapSetup.Create().WithConfig(ActorConfig).And(DependencyResolverSetup.Create(services))));
 
         var app = builder.Build();
         var system = app.Services.GetRequiredService<ActorSystem>();
         var supervisor = system.ActorOf(DependencyResolver.For(system).Props<CommandSupervisor>(), "commandSupervisor");
         system.ActorOf(Props.Create(() => new SignalRActor(target, supervisor)), "signalR");
+        system.ActorOf(DependencyResolver.For(system).Props<WinWeighDriver>().WithMailbox(WinWeighDriver.MailboxName), "winWeighDriver")
+            .Tell(new InitializeDriverMessage());
         app.Lifetime.ApplicationStopping.Register(() => system.Terminate().Wait());
         return app;
     }

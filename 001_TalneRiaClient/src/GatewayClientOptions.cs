@@ -20,6 +20,11 @@ public class GatewayClientOptions
     public int HealthCheckIntervalSeconds { get; set; } = 30;
 
     /// <summary>
+    /// The WinWeigh terminal's host:port that /user/winWeighDriver connects to.
+    /// </summary>
+    public string WinWeighAddress { get; set; } = "127.0.0.1:5100";
+
+    /// <summary>
     /// When set, ShowMessage leaves the display's CHARS parameter as it is.
     /// </summary>
     public bool DisableCharsOptimization { get; set; }
