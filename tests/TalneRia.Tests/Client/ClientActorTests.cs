@@ -40,7 +40,7 @@ public class ClientActorTests : Akka.TestKit.Xunit2.TestKit
         var services = new ServiceCollection().AddHttpClient().AddSingleton<ICommandActorCreator, SilentPrinting>()
             .Configure<GatewayClientOptions>(options => options.HealthCheckIntervalSeconds = 3600);
         configure?.Invoke(services);
-        return BootstrapSetup.Create().And(DependencyResolverSetup.Create(services.BuildServiceProvider()));
+        return BootstrapSetup.Create().WithConfig(ClientHost.ActorConfig).And(DependencyResolverSetup.Create(services.BuildServiceProvider()));
     }
 
     public ClientActorTests() : base(Setup()) { }
