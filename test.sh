@@ -17,8 +17,8 @@ if ! lpstat -r >/dev/null 2>&1; then
 fi
 lpstat -p PDF >/dev/null 2>&1 || lpadmin -p PDF -E -v cups-pdf:/ -m lsb/usr/cups-pdf/CUPS-PDF_opt.ppd
 
-# Azurite (blob storage for Renbevia.Shared), from the npm registry.
-[ -x node_modules/.bin/azurite-blob ] || npm ci --no-audit --no-fund
+# Azurite (blob storage for Renbevia.Shared) and the htmx scripts, from the npm registry.
+[ -x node_modules/.bin/azurite-blob ] && [ -f node_modules/htmx-ext-ws/ws.js ] || npm ci --no-audit --no-fund
 azurite_dir=$(mktemp -d)
 node_modules/.bin/azurite-blob --silent --location "$azurite_dir" --blobHost 127.0.0.1 --blobPort 10000 \
   --skipApiVersionCheck --disableTelemetry &

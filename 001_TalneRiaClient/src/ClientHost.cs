@@ -1,7 +1,11 @@
 using Akka.Actor;
 using Akka.DependencyInjection;
 using Serilog;
+using System.Net.WebSockets;
 using Akka.Configuration;
+using Microsoft.Extensions.FileProviders;
+using TalneRia.Client.CommandActors.Htmx.ActorMessages.DriverMessages;
+using TalneRia.Client.CommandActors.Htmx.Driver;
 using TalneRia.Client.Actors;
 using TalneRia.Client.CommandActors.WinWeigh.ActorMessages.CommandMessages;
 using TalneRia.Client.CommandActors.WinWeigh.Driver;
@@ -47,6 +51,9 @@ public static class ClientHost
         builder.Services.AddHttpClient();
         builder.Services.AddFileTransferHttpClient();
         builder.Services.AddSingleton<ICommandActorCreator, CommandActorCreator>();
+        builder.Services.AddSingleton(new Templates(Path.Combine(AppContext.BaseDirectory,
+            options[nameof(GatewayClientOptions.DisplaysFile)] ?? new GatewayClientOptions().DisplaysFile)));
+        builder.Services.AddSingleton<GetDisplayHandler>().AddSingleton<PostToMessageHandler>();
         builder.Services.AddSingleton(services => ActorSystem.Create("talneria-client",
             BootstrapSetup.Create().WithConfig(ActorConfig).And(DependencyResolverSetup.Create(services))));
 
@@ -56,7 +63,40 @@ public static class ClientHost
         system.ActorOf(Props.Create(() => new SignalRActor(target, supervisor)), "signalR");
         system.ActorOf(DependencyResolver.For(system).Props<WinWeighDriver>().WithMailbox(WinWeighDriver.MailboxName), "winWeighDriver")
             .Tell(new InitializeDriverMessage());
+        var htmxDriver = system.ActorOf(DependencyResolver.For(system).Props<Driver>(), "htmxDriver");
         app.Lifetime.ApplicationStopping.Register(() => system.Terminate().Wait());
+
+        var scripts = Directory.CreateDirectory(Path.Combine(AppContext.BaseDirectory, "htmx")).FullName;
+        app.UseStaticFiles(new StaticFileOptions { FileProvider = new PhysicalFileProvider(scripts), RequestPath = "/htmx" });
+        app.UseWebSockets();
+        app.MapGet("/display/{name}", (HttpContext context, string name, GetDisplayHandler handler) =>
+        {
+            context.Response.ContentType = "text/html; charset=utf-8";
+            return handler.HandleRequestAsync(context, name);
+        });
+        app.Map("/display/{name}/ws", async (HttpContext context, string name) =>
+        {
+            if (!context.WebSockets.IsWebSocketRequest)
+            {
+                context.Response.StatusCode = StatusCodes.Status400BadRequest;
+                return;
+            }
+
+            using var socket = await context.WebSockets.AcceptWebSocketAsync();
+            var connectionId = Guid.NewGuid().ToString("N");
+            htmxDriver.Tell(new RegisterWebSocketMessage(name, connectionId, socket));
+            try
+            {
+                // Browsers send nothing the client reads; this holds the connection until it closes.
+                var buffer = new byte[1024];
+                while ((await socket.ReceiveAsync(buffer, context.RequestAborted)).MessageType != WebSocketMessageType.Close) { }
+            }
+            catch (Exception e) when (e is WebSocketException or OperationCanceledException)
+            {
+            }
+            htmxDriver.Tell(new DeregisterWebSocketMessage(name, connectionId));
+        });
+        app.MapPost("/message/{id}", (HttpContext context, PostToMessageHandler handler) => handler.HandleRequestAsync(context));
         return app;
     }
 }

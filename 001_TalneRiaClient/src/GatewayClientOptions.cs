@@ -25,6 +25,11 @@ public class GatewayClientOptions
     public string WinWeighAddress { get; set; } = "127.0.0.1:5100";
 
     /// <summary>
+    /// The htmx displays (see Templates), relative to the program's folder.
+    /// </summary>
+    public string DisplaysFile { get; set; } = "displays/displays.json";
+
+    /// <summary>
     /// When set, ShowMessage leaves the display's CHARS parameter as it is.
     /// </summary>
     public bool DisableCharsOptimization { get; set; }

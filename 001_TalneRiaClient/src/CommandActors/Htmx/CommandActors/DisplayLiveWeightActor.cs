@@ -58,9 +58,10 @@ namespace TalneRia.Client.CommandActors.Htmx.CommandActors
         }
         private void Failed(CommandFinished obj)
         {
-            // The error text is stored but not pushed, so it appears only when a later stream
-            // result patches the frame.
+            // The subscription has ended, so the error text is pushed to the frame at once.
             _latestValue = new JValue("Error: " + obj.Result.ToJson());
+            Context.ActorSelection("/user/htmxDriver")
+                .Tell(new PatchFrame(_command.FrameName, GetMarkup(), null));
         }
         private void StreamResult(StreamResult obj)
         {
