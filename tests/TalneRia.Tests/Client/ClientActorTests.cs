@@ -35,6 +35,14 @@ public class ClientActorTests : Akka.TestKit.Xunit2.TestKit
         public SilentActor() => Receive<PrintCommand>(_ => { });
     }
 
+    /// <summary>
+    /// Stands at an actor path (such as /user/winWeighDriver) and forwards everything to a probe.
+    /// </summary>
+    public class Forward(IActorRef probe) : ReceiveActor
+    {
+        protected override void Unhandled(object message) => probe.Forward(message);
+    }
+
     public static ActorSystemSetup Setup(Action<IServiceCollection>? configure = null)
     {
         var services = new ServiceCollection().AddHttpClient().AddSingleton<ICommandActorCreator, SilentPrinting>()

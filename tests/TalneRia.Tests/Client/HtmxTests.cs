@@ -40,11 +40,6 @@ public class HtmxTests() : Akka.TestKit.Xunit2.TestKit(ClientActorTests.Setup(se
 
     public class Idle : ReceiveActor;
 
-    private class Forward(IActorRef probe) : ReceiveActor
-    {
-        protected override void Unhandled(object message) => probe.Forward(message);
-    }
-
     /// <summary>
     /// A server websocket for the driver and the browser's end of it, over a loopback connection.
     /// </summary>
@@ -74,7 +69,7 @@ public class HtmxTests() : Akka.TestKit.Xunit2.TestKit(ClientActorTests.Setup(se
     public async Task C5_frames_reach_the_page_and_connected_browsers()
     {
         var supervisor = CreateTestProbe();
-        Sys.ActorOf(Props.Create(() => new Forward(supervisor)), "commandSupervisor");
+        Sys.ActorOf(Props.Create(() => new ClientActorTests.Forward(supervisor)), "commandSupervisor");
         var driver = HtmxDriver();
         var (server, browser) = await Sockets();
         driver.Tell(new RegisterWebSocketMessage("scale", "c1", server));
@@ -104,7 +99,7 @@ public class HtmxTests() : Akka.TestKit.Xunit2.TestKit(ClientActorTests.Setup(se
     public void DisplayLiveWeight_waits_then_shows_weights_and_the_error()
     {
         var driver = CreateTestProbe();
-        Sys.ActorOf(Props.Create(() => new Forward(driver)), "htmxDriver");
+        Sys.ActorOf(Props.Create(() => new ClientActorTests.Forward(driver)), "htmxDriver");
         var display = Sys.ActorOf(DependencyResolver.For(Sys).Props<DisplayLiveWeightActor>());
         display.Tell(new DisplayLiveWeightCommand { MessageId = 3, FrameName = "live-weight", SubscribeCommand = new TalneRia.Client.CommandActors.WinWeigh.CommandActors.WinWeighSubscribeCommand() });
         Assert.Equal("<b>Waiting for weight</b>", driver.ExpectMsg<RegisterFrameActor>().InitialHtml);

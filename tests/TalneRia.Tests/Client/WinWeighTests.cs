@@ -30,16 +30,10 @@ public class WinWeighTests : Akka.TestKit.Xunit2.TestKit
     private IActorRef Start<TActor>(bool disableChars = false) where TActor : ActorBase =>
         Sys.ActorOf(DependencyResolver.For(Sys).Props<TActor>(Microsoft.Extensions.Options.Options.Create(new GatewayClientOptions { DisableCharsOptimization = disableChars })));
 
-    private class Forward(IActorRef probe) : ReceiveActor
-    {
-        public Forward() : this(ActorRefs.Nobody) { }
-        protected override void Unhandled(object message) => probe.Forward(message);
-    }
-
     private TestProbe ProbeDriver()
     {
         var probe = CreateTestProbe();
-        Sys.ActorOf(Props.Create(() => new Forward(probe)), "winWeighDriver");
+        Sys.ActorOf(Props.Create(() => new ClientActorTests.Forward(probe)), "winWeighDriver");
         return probe;
     }
 
