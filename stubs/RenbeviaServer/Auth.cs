@@ -59,6 +59,18 @@ public class Accounts(StandInSettings settings)
 
 public static class AuthRoutes
 {
+    /// <summary>
+    /// Answers 401 to a request whose Authorization header names no known user.
+    /// </summary>
+    public static RouteGroupBuilder RequireStandInUser(this RouteGroupBuilder group)
+    {
+        group.AddEndpointFilter(async (context, next) =>
+            context.HttpContext.RequestServices.GetRequiredService<Accounts>().Authenticate(context.HttpContext.Request) is null
+                ? Results.Unauthorized()
+                : await next(context));
+        return group;
+    }
+
     private static IResult Failed(string error) => StandIn.Json(new { success = false, error }, 400);
 
     public static void MapAuthRoutes(this WebApplication app)

@@ -17,6 +17,11 @@ public class DataStore
 
     public List<JObject> All(string type) => _entities.GetOrAdd(type, _ => []);
 
+    public List<JObject> Snapshot(string type)
+    {
+        lock (All(type)) return All(type).ToList();
+    }
+
     public JObject? Find(string type, string id)
     {
         lock (All(type)) return All(type).FirstOrDefault(e => (string?)e["id"] == id);
@@ -143,17 +148,12 @@ public static class DataRoutes
 {
     public static void MapDataRoutes(this WebApplication app)
     {
-        var data = app.MapGroup("/api/data/v2/{type}").AddEndpointFilter(async (context, next) =>
-            context.HttpContext.RequestServices.GetRequiredService<Accounts>().Authenticate(context.HttpContext.Request) is null
-                ? Results.Unauthorized()
-                : await next(context));
+        var data = app.MapGroup("/api/data/v2/{type}").RequireStandInUser();
 
         data.MapPost("/query", async (string type, HttpRequest request, DataStore store) =>
         {
             var query = (JObject)await request.ReadJson();
-            List<JObject> all;
-            lock (store.All(type)) all = store.All(type).ToList();
-            return DataStore.Filter(all, (string?)query["filter"]).Match(matches =>
+            return DataStore.Filter(store.Snapshot(type), (string?)query["filter"]).Match(matches =>
             {
                 var ordered = DataStore.Order(matches, (string?)query["orderBy"]);
                 var start = int.TryParse((string?)query["continuationToken"], out var offset) ? offset : 0;
@@ -171,9 +171,7 @@ public static class DataRoutes
 
         data.MapGet("/excel", (string type, string? filter, int? pageSize, DataStore store) =>
         {
-            List<JObject> all;
-            lock (store.All(type)) all = store.All(type).ToList();
-            return DataStore.Filter(all, filter).Match(matches =>
+            return DataStore.Filter(store.Snapshot(type), filter).Match(matches =>
             {
                 using var workbook = new XLWorkbook();
                 var sheet = workbook.AddWorksheet(type.Length > 31 ? type[..31] : type);

@@ -66,10 +66,7 @@ public static class GatewayRoutes
 {
     public static void MapGatewayRoutes(this WebApplication app)
     {
-        var gateway = app.MapGroup("/api/gateway").AddEndpointFilter(async (context, next) =>
-            context.HttpContext.RequestServices.GetRequiredService<Accounts>().Authenticate(context.HttpContext.Request) is null
-                ? Results.Unauthorized()
-                : await next(context));
+        var gateway = app.MapGroup("/api/gateway").RequireStandInUser();
 
         gateway.MapPost("/send-to-device", async (HttpRequest request, GatewayStore store) =>
         {
