@@ -10,10 +10,12 @@ if ! command -v cupsd >/dev/null || [ ! -e /usr/lib/libgdiplus.so ] || [ ! -e /u
   apt-get update && DEBIAN_FRONTEND=noninteractive apt-get install -y --no-install-recommends libgdiplus cups printer-driver-cups-pdf
 fi
 cupsd_pid=""
-if ! lpstat -r >/dev/null 2>&1; then
+# lpstat -r exits 0 either way; its text tells whether the scheduler runs.
+cups_up() { [[ "$(lpstat -r 2>/dev/null)" == *"is running"* ]]; }
+if ! cups_up; then
   /usr/sbin/cupsd -f &
   cupsd_pid=$!
-  for _ in $(seq 50); do lpstat -r >/dev/null 2>&1 && break; sleep 0.2; done
+  for _ in $(seq 50); do cups_up && break; sleep 0.2; done
 fi
 lpstat -p PDF >/dev/null 2>&1 || lpadmin -p PDF -E -v cups-pdf:/ -m lsb/usr/cups-pdf/CUPS-PDF_opt.ppd
 
