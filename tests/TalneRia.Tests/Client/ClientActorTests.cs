@@ -113,12 +113,12 @@ public class ClientActorTests : Akka.TestKit.Xunit2.TestKit
         web.MapGet("/image.png", () => Results.Bytes(png.ToArray(), "image/png"));
         await web.StartAsync();
         var pdfs = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "PDF");
-        var before = Directory.Exists(pdfs) ? Directory.GetFiles(pdfs).Length : 0;
+        var started = DateTime.UtcNow.AddSeconds(-1);
 
         var printer = Sys.ActorOf(DependencyResolver.For(Sys).Props<PrintActor>());
         printer.Tell(new PrintCommand { MessageId = 3, ImageUrl = web.Urls.First() + "/image.png", Printer = "PDF" });
         Assert.IsType<EmptyResultCommandResponse>(ExpectMsg<CommandFinished>(TimeSpan.FromSeconds(20)).Result);
-        AwaitCondition(() => Directory.Exists(pdfs) && Directory.GetFiles(pdfs).Length > before, TimeSpan.FromSeconds(20));
+        AwaitCondition(() => Directory.Exists(pdfs) && Directory.GetFiles(pdfs).Any(f => File.GetLastWriteTimeUtc(f) >= started), TimeSpan.FromSeconds(20));
 
         printer = Sys.ActorOf(DependencyResolver.For(Sys).Props<PrintActor>());
         printer.Tell(new PrintCommand { MessageId = 4, ImageUrl = web.Urls.First() + "/missing.png", Printer = "PDF" });
