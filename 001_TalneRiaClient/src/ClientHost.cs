@@ -43,16 +43,16 @@ public static class ClientHost
 
         var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = rest.ToArray(), ContentRootPath = AppContext.BaseDirectory });
         var options = builder.Configuration.GetSection(GatewayClientOptions.SectionName);
+        var settings = options.Get<GatewayClientOptions>() ?? new GatewayClientOptions();
         var target = GatewayTargets.Resolve(gatewayTargets ?? GatewayTargets.LoadFromUserSecrets(), environment, project)
-                     ?? new GatewayTarget("", "", options["ServerUrl"] ?? "", options["ApiKey"] ?? "");
+                     ?? new GatewayTarget("", "", settings.ServerUrl, settings.ApiKey);
 
         builder.Services.AddSerilog(config => config.ReadFrom.Configuration(builder.Configuration).WriteTo.Console());
         builder.Services.Configure<GatewayClientOptions>(options);
         builder.Services.AddHttpClient();
         builder.Services.AddFileTransferHttpClient();
         builder.Services.AddSingleton<ICommandActorCreator, CommandActorCreator>();
-        builder.Services.AddSingleton(new Templates(Path.Combine(AppContext.BaseDirectory,
-            options[nameof(GatewayClientOptions.DisplaysFile)] ?? new GatewayClientOptions().DisplaysFile)));
+        builder.Services.AddSingleton(new Templates(Path.Combine(AppContext.BaseDirectory, settings.DisplaysFile)));
         builder.Services.AddSingleton<GetDisplayHandler>().AddSingleton<PostToMessageHandler>();
         builder.Services.AddSingleton(services => ActorSystem.Create("talneria-client",
             BootstrapSetup.Create().WithConfig(ActorConfig).And(DependencyResolverSetup.Create(services))));

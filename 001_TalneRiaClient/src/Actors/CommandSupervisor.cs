@@ -16,8 +16,6 @@ namespace TalneRia.Client.Actors;
 /// </summary>
 public class CommandSupervisor : ReceiveActor, IWithTimers
 {
-    public const string Path = "/user/commandSupervisor";
-
     private readonly ICommandActorCreator _commandActorCreator;
     private IActorRef _signalRActor = ActorRefs.Nobody;
 

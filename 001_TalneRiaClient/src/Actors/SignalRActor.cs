@@ -46,6 +46,8 @@ public class SignalRActor : ReceiveActor, IWithTimers
         _connection.On<int, JsonElement>(MessageNames.ServerToClient.MESSAGE, (messageId, message) =>
             self.Tell(new ExecuteCommand(messageId, message.ValueKind == JsonValueKind.String ? message.GetString()! : message.GetRawText())));
         _connection.Reconnected += _ => { self.Tell(new Connected()); return Task.CompletedTask; };
+        // Once the automatic reconnect gives up, the connection closes: connect again as at the start.
+        _connection.Closed += error => { self.Tell(new ConnectFailed(error ?? new Exception("The connection closed"))); return Task.CompletedTask; };
 
         Receive<Connect>(_ => _connection.StartAsync().PipeTo(Self, success: () => new Connected(), failure: e => new ConnectFailed(e)));
         Receive<Connected>(_ =>

@@ -75,12 +75,28 @@ public class WinWeighTests : Akka.TestKit.Xunit2.TestKit
         ExpectMsg<CommandSkipped>();
         driver.Tell(new SyncCommand(Get("x"), throwIfNotConnected: true));
         ExpectMsg<CommandSubmissionFailed>(msg => msg.Error == "WinWeigh terminal is not connected");
-        driver.Tell(new SyncCommand(Get("x"), throwIfNotConnected: false));
+        driver.Tell(new SyncCommand(Get("x"), DateTime.UtcNow.AddSeconds(10)));
         ExpectMsg<CommandSkipped>(msg => msg.Reason == "WinWeigh terminal is not connected");
         driver.Tell(new AsyncCommand(Get("x"), DateTime.UtcNow.AddSeconds(10), 1));
         ExpectMsg<CommandSubmissionFailed>();
         driver.Tell(new Poll(1, DateTime.UtcNow.AddSeconds(10), 1));
         ExpectMsg<PollFailed>();
+    }
+
+    [Fact]
+    public void Subscription_started_before_the_terminal_listens_streams_once_it_does()
+    {
+        var port = _terminal.Port;
+        _terminal.Stop();
+        Driver($"127.0.0.1:{port}").Tell(new InitializeDriverMessage());
+        Sys.ActorOf(Props.Create<WinWeighSubscribeActor>())
+            .Tell(new WinWeighSubscribeCommand { MessageId = 4, DataType = JTokenType.Integer, PollingInterval = 50 });
+        ExpectNoMsg(TimeSpan.FromMilliseconds(500));
+
+        var terminal = WinWeigh.Terminal.Start(port);
+        terminal.Items["SGCT.Value"] = "2500";
+        Assert.Equal(2500L, ExpectMsg<StreamResult>(WinWeighDriver.ReconnectDelay * 2).Result.Value);
+        terminal.Stop();
     }
 
     [Fact]

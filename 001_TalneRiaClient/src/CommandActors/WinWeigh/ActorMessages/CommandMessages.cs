@@ -9,8 +9,8 @@ public record InitializeDriverMessage;
 
 /// <summary>
 /// A terminal command answered at once. One without expiry (a subscription's read) waits behind
-/// the others (priority 3, against 1). Not connected, it fails when ThrowIfNotConnected and is
-/// skipped otherwise.
+/// the others (priority 3, against 1). Not connected, it fails when ThrowIfNotConnected, waits
+/// for the connection when it has no expiry, and is skipped otherwise.
 /// </summary>
 public record SyncCommand
 {

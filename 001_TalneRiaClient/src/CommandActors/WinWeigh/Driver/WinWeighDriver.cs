@@ -18,7 +18,6 @@ namespace TalneRia.Client.CommandActors.WinWeigh.Driver;
 /// </summary>
 public class WinWeighDriver : ReceiveActor, IWithTimers
 {
-    public const string Path = "/user/winWeighDriver";
     public const string MailboxName = "winweigh-mailbox";
     public static readonly TimeSpan ReconnectDelay = TimeSpan.FromSeconds(5);
 
@@ -27,6 +26,7 @@ public class WinWeighDriver : ReceiveActor, IWithTimers
     private StreamReader? _reader;
     private StreamWriter? _writer;
     private long _lastRequestId;
+    private readonly List<(SyncCommand Command, IActorRef Sender)> _waiting = new();
 
     public ITimerScheduler Timers { get; set; } = null!;
 
@@ -40,6 +40,11 @@ public class WinWeighDriver : ReceiveActor, IWithTimers
             if (msg.Expiry < DateTime.UtcNow)
             {
                 Sender.Tell(new CommandSkipped("Command expired before it was sent"));
+            }
+            else if (_client is null && msg is { ThrowIfNotConnected: false, Expiry: null })
+            {
+                // A subscription's read waits for the connection; skipping it would end its polling.
+                _waiting.Add((msg, Sender));
             }
             else if (_client is null)
             {
@@ -105,6 +110,8 @@ public class WinWeighDriver : ReceiveActor, IWithTimers
             _reader = new StreamReader(client.GetStream());
             _writer = new StreamWriter(client.GetStream()) { AutoFlush = true, NewLine = "\n" };
             Log.Information("Connected to the WinWeigh terminal at {Address}", _address);
+            _waiting.ForEach(waiting => Self.Tell(waiting.Command, waiting.Sender));
+            _waiting.Clear();
         }
         catch (Exception e)
         {
