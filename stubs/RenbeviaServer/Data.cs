@@ -1,6 +1,8 @@
 // Stand-in for the Renbevia server's data API (see README, "Stand-ins"): entities are kept in memory
 // per type, filters are evaluated with this project's SpecificationParser and
 // SingleJsonSpecificationSource, and every change is queued for /functions/changes.
+// The stand-in evaluates what that matcher lacks: field BETWEEN [min, max] is min <= field <= max, and an
+// integer field matches BAND/BOR/BXOR v when field & v, field | v or field ^ v is not zero.
 using System.Collections.Concurrent;
 using ClosedXML.Excel;
 using LanguageExt;
@@ -90,13 +92,48 @@ public class DataStore
     public (string ContentType, byte[] Content)? File(string key) => _files.TryGetValue(key, out var file) ? file : null;
 
     /// <summary>
-    /// The entities that match the filter text (all of them without one), or the parser's message.
+    /// The entities that match the filter text (all of them without one), or the parser's or the
+    /// matcher's message.
     /// </summary>
     public static Either<string, List<JObject>> Filter(IEnumerable<JObject> entities, string? filter) =>
         string.IsNullOrWhiteSpace(filter)
             ? entities.ToList()
-            : new Specification.Parser.SpecificationParser().ParseSpec(filter)
-                .Map(spec => entities.Where(e => new SingleJsonSpecificationSource(e).Matches(spec)).ToList());
+            : new Specification.Parser.SpecificationParser().ParseSpec(filter).Bind(spec =>
+            {
+                try
+                {
+                    return Prelude.Right<string, List<JObject>>(entities.Where(e => new SingleJsonSpecificationSource(e).Matches(Evaluate(spec, e))).ToList());
+                }
+                catch (Exception e)
+                {
+                    return Prelude.Left<string, List<JObject>>(e.Message);
+                }
+            });
+
+    /// <summary>
+    /// What the matcher has no arm for: BETWEEN [min, max] becomes GEQ min AND LEQ max, and BAND,
+    /// BOR and BXOR become true or false for the entity.
+    /// </summary>
+    private static SpecificationBase Evaluate(SpecificationBase spec, JObject entity) =>
+        spec.Map<ComparisonSpecification>(c => c.ComparisonOperator switch
+        {
+            EComparisonOperators.BETWEEN => new BooleanSpecification(
+                ComparisonSpecification.WithObjectValue(c.FieldName, EComparisonOperators.GEQ, c.GetValue()[0]!),
+                ComparisonSpecification.WithObjectValue(c.FieldName, EComparisonOperators.LEQ, c.GetValue()[1]!),
+                EBooleanOperators.AND),
+            EComparisonOperators.BAND or EComparisonOperators.BOR or EComparisonOperators.BXOR =>
+                SingleJsonSpecificationSource.Select(entity, c.FieldName) is JValue { Type: JTokenType.Integer } field
+                && c.GetValue() is JValue { Type: JTokenType.Integer } value
+                && c.ComparisonOperator switch
+                {
+                    EComparisonOperators.BAND => (long)field & (long)value,
+                    EComparisonOperators.BOR => (long)field | (long)value,
+                    _ => (long)field ^ (long)value
+                } != 0
+                    ? new TrueSpecification()
+                    : new FalseSpecification(),
+            _ => c
+        });
 
     /// <summary>
     /// Each joined field holding a reference ({"entityId": id}) is replaced by the stored entity.

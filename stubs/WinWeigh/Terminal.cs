@@ -1,5 +1,5 @@
 // Stand-in for the WinWeigh weighing terminal (see README, "Stand-ins"): it keeps named items
-// (SGCT.Value is the weight in grams, DISPLAY the display's text) with their parameters, and
+// (SGCT.Value is the weight in kg, DISPLAY the display's text) with their parameters, and
 // answers one JSON line per request on loopback TCP:
 //   {"id": 1, "command": {"GET": ["SGCT.Value"]}}                 -> {"id": 1, "result": "1234"}
 //   {"id": 2, "command": {"SET": ["DISPLAY", "Hello"]}}           -> {"id": 2, "result": "OK"}

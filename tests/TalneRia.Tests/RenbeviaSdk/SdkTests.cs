@@ -83,6 +83,23 @@ public class SdkTests(StandInServer server)
     }
 
     [Fact]
+    public async Task Between_and_bitwise_filters_match_and_unevaluable_ones_are_bad_requests()
+    {
+        var type = await NewType(new { name = "a", weight = 0 }, new { name = "b", weight = 1 }, new { name = "c", weight = 5 },
+            new { name = "d", weight = 6 }, new { name = "e", weight = 12 }, new { name = "f", weight = 10 });
+        async Task<string[]> Names(string filter) =>
+            Assert.IsType<RenbeviaPageResult<JObject>.SuccessRenbeviaPageResult>(await Data.GetAllEntities<JObject>(Key, type, filter, orderBy: "name"))
+                .Entities.Select(e => (string)e["name"]!).ToArray();
+
+        Assert.Equal(new[] { "b", "c", "d", "f" }, await Names(DataFilter.Between("weight", 1, 10)));
+        Assert.Equal(new[] { "b", "c" }, await Names(DataFilter.BitwiseAnd("weight", 1)));
+        Assert.Equal(HttpStatusCode.BadRequest, Assert.IsType<RenbeviaPageResult<JObject>.ErrorRenbeviaPageResult>(
+            await Data.GetAllEntities<JObject>(Key, type, "weight LT now()")).StatusCode);
+        Assert.Equal(HttpStatusCode.BadRequest, Assert.IsType<RenbeviaPageResult<JObject>.ErrorRenbeviaPageResult>(
+            await Data.GetAllEntities<JObject>(Key, type, DataFilter.Equals("weight", new[] { 1 }))).StatusCode);
+    }
+
+    [Fact]
     public async Task Not_found_and_bad_json_become_error_results()
     {
         var type = await NewType(new { id = "e1", name = "a" });
