@@ -1,8 +1,7 @@
 // Stand-in for the Renbevia server's data API (see README, "Stand-ins"): entities are kept in memory
 // per type, filters are evaluated with this project's SpecificationParser and
 // SingleJsonSpecificationSource, and every change is queued for /functions/changes.
-// The stand-in evaluates what that matcher lacks: field BETWEEN [min, max] is min <= field <= max, and an
-// integer field matches BAND/BOR/BXOR v when field & v, field | v or field ^ v is not zero.
+// The stand-in adds: field BETWEEN [min, max] is min <= field <= max; an integer field matches BAND/BOR/BXOR v when field &/|/^ v is not 0.
 using System.Collections.Concurrent;
 using ClosedXML.Excel;
 using LanguageExt;
