@@ -123,6 +123,9 @@ public class ClientActorTests : Akka.TestKit.Xunit2.TestKit
         printer = Sys.ActorOf(DependencyResolver.For(Sys).Props<PrintActor>());
         printer.Tell(new PrintCommand { MessageId = 4, ImageUrl = web.Urls.First() + "/missing.png", Printer = "PDF" });
         Assert.Equal("Could not download image", Assert.IsType<FailedCommandResponse>(ExpectMsg<CommandFinished>().Result).Error);
+        printer = Sys.ActorOf(DependencyResolver.For(Sys).Props<PrintActor>());
+        printer.Tell(new PrintCommand { MessageId = 5, ImageUrl = "http://127.0.0.1:1/image.png", Printer = "PDF" });
+        Assert.Equal("Could not download image", Assert.IsType<FailedCommandResponse>(ExpectMsg<CommandFinished>().Result).Error);
         await web.DisposeAsync();
     }
 

@@ -89,6 +89,8 @@ public class HtmxTests() : Akka.TestKit.Xunit2.TestKit(ClientActorTests.Setup(se
         driver.Tell(new RegisterFrameActor(2, "live-weight", "<b>d</b>"), other);
         Assert.Equal(1, supervisor.ExpectMsg<CancelCommand>().MessageId);
         Assert.Equal("<div id=\"frame-live-weight\" hx-swap-oob=\"true\"><b>d</b></div>", await Receive(browser));
+        driver.Tell(new DeregisterFrameActor("live-weight"), other);
+        Assert.Equal("<div id=\"frame-live-weight\" hx-swap-oob=\"true\"></div>", await Receive(browser));
 
         driver.Tell(new DeregisterWebSocketMessage("scale", "c1"));
         driver.Tell(new GetMarkupForDisplay("nope"));

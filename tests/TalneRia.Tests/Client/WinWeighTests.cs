@@ -159,6 +159,7 @@ public class WinWeighTests : Akka.TestKit.Xunit2.TestKit
         early.Tell(new CancelCommand(6, NrRetries: 2));
         ExpectNoMsg(TimeSpan.FromMilliseconds(300));
         ExpectMsg<CancelFinishedCommand>(msg => msg.MessageId == 6, TimeSpan.FromSeconds(2));
+        Assert.Equal("Command was cancelled", ((FailedCommandResponse)ExpectMsg<CommandFinished>().Result).Error);
 
         var late = Start<WinWeighAsyncActor>();
         late.Tell(new WinWeighAsyncCommand { MessageId = 7, Command = Get("x") });

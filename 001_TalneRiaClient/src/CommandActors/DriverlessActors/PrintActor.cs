@@ -93,11 +93,18 @@ public class PrintActor : ReceiveActor, ICommandActor<PrintCommand>
     private async Task<byte[]?> DownloadImage(string url)
     {
         var httpClient = _httpClientFactory.CreateClient();
-        var response = await httpClient.GetAsync(url);
-        if (!response.IsSuccessStatusCode)
+        try
+        {
+            using var response = await httpClient.GetAsync(url);
+            if (!response.IsSuccessStatusCode)
+                return null;
+
+            return await response.Content.ReadAsByteArrayAsync();
+        }
+        catch (Exception)
+        {
+            // An unreachable host or an invalid address is a failed download too.
             return null;
-
-        return await response.Content.ReadAsByteArrayAsync();
-
+        }
     }
 }

@@ -99,8 +99,8 @@ namespace TalneRia.Client.CommandActors.Htmx.Driver
 
         private void DeregisterFrameActor(string frameName)
         {
-            _frameCommandActors.Remove(frameName);
             ReplaceFrame(frameName, "");
+            _frameCommandActors.Remove(frameName);
         }
 
         private void RegisterWebSocket(string displayName, string connectionId, System.Net.WebSockets.WebSocket webSocket)

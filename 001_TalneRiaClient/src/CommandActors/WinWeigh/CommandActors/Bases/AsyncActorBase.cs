@@ -231,10 +231,11 @@ public abstract class AsyncActorBase<T> : WinWeighActorBase<T> where T : Command
         {
             // The driver event id is not known yet, so the CANCEL cannot be sent. Retry every 250
             // ms keeping the original sender; e.g. NrRetries 3 waits up to about 750 ms before
-            // only acknowledging and stopping.
+            // acknowledging, answering the requester and stopping without a CANCEL.
             if (cancelCommand.NrRetries <= 0)
             {
                 Sender.Tell(new CancelFinishedCommand(_message.MessageId));
+                _commandSender.Tell(new CommandFinished(_message.MessageId, new FailedCommandResponse("Command was cancelled")));
                 Context.Stop(Self);
                 return;
             }

@@ -44,7 +44,15 @@ namespace TalneRia.Client.CommandActors.WinWeigh.CommandActors.Bases
             // GetCommand runs before PreHandle, so it is called even when PreHandle then fails.
             var command = GetCommand(msg);
             
-            var preHandleResult = await PreHandle(msg);
+            PreHandleResult preHandleResult;
+            try
+            {
+                preHandleResult = await PreHandle(msg);
+            }
+            catch (Exception ex)
+            {
+                preHandleResult = new PreHandleResult(false, msg, $"PreHandle failed: {ex.Message}");
+            }
             if (preHandleResult.IsSuccess)
             {
                 // Nothing is awaited here; the outcome comes back as CommandCompleted,
