@@ -97,8 +97,9 @@ public static class DataFilter
 
     public static string In<T>(string attribute, params T[] values)
     {
-        // An empty array yields "attribute IN []".
-        return attribute + " IN " + Normalize(values);
+        // An empty array yields "attribute IN []". A List or other sequence passed alone binds
+        // here rather than to the IEnumerable overload, so it stands for its items.
+        return attribute + " IN " + Normalize(values is [System.Collections.IEnumerable items and not string] ? items : values);
     }
 
     public static string In<T>(string attribute, IEnumerable<T> values)
@@ -109,7 +110,7 @@ public static class DataFilter
 
     public static string NotIn<T>(string attribute, params T[] values)
     {
-        return attribute + " NIN " + Normalize(values);
+        return attribute + " NIN " + Normalize(values is [System.Collections.IEnumerable items and not string] ? items : values);
     }
 
     public static string NotIn<T>(string attribute, IEnumerable<T> values)

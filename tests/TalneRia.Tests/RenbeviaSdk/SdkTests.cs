@@ -93,6 +93,8 @@ public class SdkTests(StandInServer server)
 
         Assert.Equal(new[] { "b", "c", "d", "f" }, await Names(DataFilter.Between("weight", 1, 10)));
         Assert.Equal(new[] { "b", "c" }, await Names(DataFilter.BitwiseAnd("weight", 1)));
+        Assert.Equal(new[] { "a", "e" }, await Names(DataFilter.In("weight", new List<int> { 0, 12 })));
+        Assert.Equal(new[] { "b", "c", "d", "f" }, await Names(DataFilter.NotIn("weight", new List<int> { 0, 12 })));
         Assert.Equal(HttpStatusCode.BadRequest, Assert.IsType<RenbeviaPageResult<JObject>.ErrorRenbeviaPageResult>(
             await Data.GetAllEntities<JObject>(Key, type, "weight LT now()")).StatusCode);
         Assert.Equal(HttpStatusCode.BadRequest, Assert.IsType<RenbeviaPageResult<JObject>.ErrorRenbeviaPageResult>(
