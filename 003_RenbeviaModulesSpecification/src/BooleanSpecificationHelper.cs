@@ -32,7 +32,7 @@ public static class BooleanSpecificationHelper
 
         if (all.Any())
         {
-            return new BooleanSpecification(left, all[0], EBooleanOperators.AND)
+            return left.And(all[0])
                 .AndAll([all.Skip(1).ToList()]);
         }
 
@@ -62,7 +62,8 @@ public static class BooleanSpecificationHelper
     }
 
     /// <summary>
-    /// Nests leftwards: [a, b, c] gives ((a OR b) OR c).
+    /// Nests leftwards: [a, b, c] gives ((a OR b) OR c). An empty sequence gives
+    /// FalseSpecification, the identity for OR.
     /// </summary>
     public static SpecificationBase OrAll(this IEnumerable<SpecificationBase> specifications)
     {
@@ -79,6 +80,6 @@ public static class BooleanSpecificationHelper
             return result;
         }
 
-        return TrueSpecification.INSTANCE;
+        return FalseSpecification.INSTANCE;
     }
 }

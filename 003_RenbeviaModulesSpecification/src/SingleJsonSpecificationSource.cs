@@ -156,28 +156,28 @@ public class SingleJsonSpecificationSource : ISpecificationSource
             case EComparisonOperators.LT:
                 // Example: the string "10" against the integer 9 converts to 10 and 9, so GT
                 // holds.
-                if (TryConvertToLong(entityValue, out var longEntityLT) && TryConvertToLong(comparisonValue, out var longComparisonLT))
+                if (TryConvertToDecimal(entityValue, out var longEntityLT) && TryConvertToDecimal(comparisonValue, out var longComparisonLT))
                 {
                     return longEntityLT < longComparisonLT;
                 }
 
                 return false;
             case EComparisonOperators.LEQ:
-                if (TryConvertToLong(entityValue, out var longEntityLEQ) && TryConvertToLong(comparisonValue, out var longComparisonLEQ))
+                if (TryConvertToDecimal(entityValue, out var longEntityLEQ) && TryConvertToDecimal(comparisonValue, out var longComparisonLEQ))
                 {
                     return longEntityLEQ <= longComparisonLEQ;
                 }
 
                 return false;
             case EComparisonOperators.GT:
-                if (TryConvertToLong(entityValue, out var longEntityGT) && TryConvertToLong(comparisonValue, out var longComparisonGT))
+                if (TryConvertToDecimal(entityValue, out var longEntityGT) && TryConvertToDecimal(comparisonValue, out var longComparisonGT))
                 {
                     return longEntityGT > longComparisonGT;
                 }
 
                 return false;
             case EComparisonOperators.GEQ:
-                if (TryConvertToLong(entityValue, out var longEntityGEQ) && TryConvertToLong(comparisonValue, out var longComparisonGEQ))
+                if (TryConvertToDecimal(entityValue, out var longEntityGEQ) && TryConvertToDecimal(comparisonValue, out var longComparisonGEQ))
                 {
                     return longEntityGEQ >= longComparisonGEQ;
                 }
@@ -319,15 +319,15 @@ public class SingleJsonSpecificationSource : ISpecificationSource
     /// <summary>
     /// A string counts only if long.TryParse accepts it, so "12" converts but "1.5" does not.
     /// </summary>
-    private bool TryConvertToLong(JToken entityValue, out long? res)
+    private bool TryConvertToDecimal(JToken entityValue, out decimal? res)
     {
         switch (entityValue)
         {
             case JValue { Type: JTokenType.Integer } jEntityValue:
-                res = jEntityValue.Value<long>();
+                res = jEntityValue.Value<decimal>();
                 return true;
             case JValue { Type: JTokenType.Float } jEntityValue:
-                res = jEntityValue.Value<long>();
+                res = jEntityValue.Value<decimal>();
                 return true;
             case JValue { Type: JTokenType.String } jEntityValue
                 when long.TryParse(jEntityValue.Value<string>(), out var longVal):

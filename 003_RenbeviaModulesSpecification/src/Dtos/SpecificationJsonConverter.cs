@@ -43,8 +43,9 @@ namespace Renbevia.Modules.Specification.Dtos
                 typeName = jObject[TYPE_FIELD].Value<string>();
 
                 // Each tag appears twice, once for a rule and once for its transfer object, so the
-                // requested base type picks between them. First throws if no listed type matches.
-                var type = SupportedTypes.First(t => t.Item1 == typeName && t.Item2.IsSubclassOf(objectType));
+                // requested type (a base or a listed type itself) picks between them. First throws if
+                // no listed type matches.
+                var type = SupportedTypes.First(t => t.Item1 == typeName && (t.Item2 == objectType || t.Item2.IsSubclassOf(objectType)));
                 // Deserializes without the passed serializer so this converter is not invoked
                 // again for the concrete type, but the caller's settings are not applied either.
                 return JsonConvert.DeserializeObject(jToken.ToString(), type.Item2);

@@ -71,8 +71,12 @@ public class SingleJsonSpecificationSourceTests
     }
 
     [Fact]
-    public void Ordering_compares_numbers_and_numeric_strings_as_longs()
+    public void Ordering_compares_numbers_and_numeric_strings_as_decimals()
     {
+        var weighed = new SingleJsonSpecificationSource(JObject.Parse("{\"w\": 9.6, \"big\": 1e20}"));
+        Assert.True(weighed.Matches(ComparisonSpecification.WithJsonValue("w", LT, "10")));
+        Assert.False(weighed.Matches(ComparisonSpecification.WithJsonValue("w", GEQ, "10")));
+        Assert.True(weighed.Matches(ComparisonSpecification.WithJsonValue("big", GT, "1")));
         Assert.True(Matches("age", GT, "41"));
         Assert.True(Matches("age", GEQ, "42"));
         Assert.True(Matches("age", LT, "\"43\""));

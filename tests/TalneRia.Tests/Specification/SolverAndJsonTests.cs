@@ -56,6 +56,8 @@ public class SolverAndJsonTests
         Assert.Equal("ComparisonSpecification", JObject.Parse(json)["LeftSpecification"]!["$type"]!.Value<string>());
         var back = JsonConvert.DeserializeObject<SpecificationBase>(json, converter);
         Assert.Equal(spec.ToString(), back!.ToString());
+        var left = JsonConvert.SerializeObject(((BooleanSpecification)spec).LeftSpecification, converter);
+        Assert.Equal("(a GT 1)", JsonConvert.DeserializeObject<ComparisonSpecification>(left, converter)!.ToString());
 
         SpecificationDtoBase dto = new BooleanSpecificationDto
         {

@@ -24,7 +24,7 @@ public class SpecificationTreeTests
         Assert.Equal("(((s EQ 0) AND (a EQ 1)) AND (b EQ 2))", Cmp("s", 0).AndAll(new[] { Cmp("a", 1) }, new[] { Cmp("b", 2) }).ToString());
         Assert.Equal("(((a EQ 1) OR (b EQ 2)) OR (c EQ 3))", new SpecificationBase[] { Cmp("a", 1), Cmp("b", 2), Cmp("c", 3) }.OrAll().ToString());
         Assert.IsType<TrueSpecification>(Array.Empty<SpecificationBase>().AndAll());
-        Assert.IsType<TrueSpecification>(Array.Empty<SpecificationBase>().OrAll());
+        Assert.IsType<FalseSpecification>(Array.Empty<SpecificationBase>().OrAll());
         var right = Cmp("a", 1);
         Assert.Same(right, ((SpecificationBase)null!).And(right));
         Assert.Same(right, right.AndAll());
