@@ -7,7 +7,13 @@ namespace Renbevia.Shared;
 
 public abstract class AbstractCreationConverter<T> : CustomCreationConverter<T> where T : class
 {
-    protected System.Type? Type { get; set; }
+    /// <summary>
+    /// Kept per thread of execution, so one converter instance shared across threads does not mix
+    /// up the types chosen by concurrent reads.
+    /// </summary>
+    protected System.Type? Type { get => _type.Value; set => _type.Value = value; }
+
+    private readonly AsyncLocal<System.Type?> _type = new();
 
     protected void Register<TImplmentation>(string[] fields) where TImplmentation : T =>
         _typeConfigs.Add(new ConverterConfig(typeof(TImplmentation), fields));
@@ -28,11 +34,14 @@ public abstract class AbstractCreationConverter<T> : CustomCreationConverter<T> 
     public override object ReadJson(JsonReader reader, System.Type objectType, object? existingValue, JsonSerializer serializer)
     {
         // The whole object is buffered so its fields can be inspected before choosing a type, then
-        // replayed through a fresh reader because the original one has already been consumed.
+        // replayed through a fresh reader because the original one has already been consumed. A
+        // JSON null yields null.
+        if (reader.TokenType == JsonToken.Null)
+            return null;
         var jObject = Newtonsoft.Json.Linq.JObject.Load(reader);
         var type = GetType(jObject);
         // Create receives only objectType, so the chosen type is handed over through this
-        // property; one converter instance shared across threads could mix up types.
+        // property.
         Type = type;
         return base.ReadJson(jObject.CreateReader(), objectType, existingValue, serializer);
     }

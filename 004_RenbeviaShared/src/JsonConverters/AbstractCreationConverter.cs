@@ -31,6 +31,9 @@ public abstract class AbstractCreationConverter<T>
 
     public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
     {
+        // A JSON null yields null.
+        if (reader.TokenType == JsonToken.Null)
+            return null;
         var jObject = JObject.Load(reader);
 
         var type = GetType(jObject);

@@ -30,6 +30,18 @@ public class JsonConverterTests
         }
     }
 
+    /// <summary>
+    /// Takes a moment to create, as a converter that does more work there would.
+    /// </summary>
+    private class SlowRootShapeConverter : RootShapeConverter
+    {
+        public override Shape Create(Type objectType)
+        {
+            Thread.Sleep(1);
+            return base.Create(objectType);
+        }
+    }
+
     public enum Color { Red, [JsonProperty("dark-blue")] DarkBlue }
 
     public record Notice(string Data) : ServiceBusMessageBase(Data);
@@ -45,6 +57,18 @@ public class JsonConverterTests
 
         Assert.IsType<Box>(JsonConvert.DeserializeObject<Shape>("{\"width\":1}", new RootShapeConverter()));
         Assert.IsType<Circle>(JsonConvert.DeserializeObject<Shape>("{}", new RootShapeConverter()));
+        Assert.Null(JsonConvert.DeserializeObject<Shape>("null", new RootShapeConverter()));
+        Assert.Null(JsonConvert.DeserializeObject<Shape>("null", new ShapeConverter()));
+        var shared = new SlowRootShapeConverter();
+        var wrong = 0;
+        var threads = new[] { ("{\"width\":1}", typeof(Box)), ("{}", typeof(Circle)) }.Select(shape => new Thread(() =>
+        {
+            for (var i = 0; i < 50; i++)
+                if (JsonConvert.DeserializeObject<Shape>(shape.Item1, shared)!.GetType() != shape.Item2) Interlocked.Increment(ref wrong);
+        })).ToList();
+        threads.ForEach(thread => thread.Start());
+        threads.ForEach(thread => thread.Join());
+        Assert.Equal(0, wrong);
 
         Assert.IsType<Circle>(JsonConvert.DeserializeObject<Shape>("{\"radius\":1}", new JsonConverterUsingType<Shape, Circle>()));
     }

@@ -23,7 +23,7 @@ public class UtilityTests
             urls.GetSsoErrorResultUrl("http://app.example/", new GetSsoErrorResultUrlConfig("e 1", "d", "p", 4)));
         Assert.Equal("https://app.example/#/login", urls.GetLoginUrl("https://app.example/"));
         var id = Guid.NewGuid();
-        Assert.Equal($"https://app.example/api/data/v2/my+type/attachment/{id}/a b.pdf", urls.GetDownloadAttachmentUrl("app.example", "my type", id, "a b.pdf"));
+        Assert.Equal($"https://app.example/api/data/v2/my+type/attachment/{id}/a%20b.pdf", urls.GetDownloadAttachmentUrl("app.example", "my type", id, "a b.pdf"));
         Assert.Equal("https://app.example/api/temporary-files/", urls.GetTemporaryFileUploadUrl("app.example"));
         Assert.Equal("https://app.example/api/temporary-files/a+b", urls.GetTemporaryFileDownloadUrl("app.example", "a b"));
     }

@@ -70,8 +70,8 @@ public partial class ClientUrlGenerator : IClientUrlGenerator
 
     public string GetDownloadAttachmentUrl(string domainName, string entityTypeName, Guid attachmentId, string filename)
     {
-        // The filename is inserted as given, unlike the entity type name.
-        return $"{WithHttpsScheme(domainName)}/api/data/v2/{System.Net.WebUtility.UrlEncode(entityTypeName)}/attachment/{attachmentId}/{filename}";
+        // The filename is escaped as a path segment, so a space is %20 and '#', '?' and '/' stay in it.
+        return $"{WithHttpsScheme(domainName)}/api/data/v2/{System.Net.WebUtility.UrlEncode(entityTypeName)}/attachment/{attachmentId}/{Uri.EscapeDataString(filename)}";
     }
 
     public string GetTemporaryFileUploadUrl(string domainName)
