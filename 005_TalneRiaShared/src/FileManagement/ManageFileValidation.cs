@@ -170,7 +170,7 @@ public static class ManageFileValidation
                 // message is returned.
                 _ = new Regex(grepPattern, RegexOptions.NonBacktracking);
             }
-            catch (ArgumentException ex)
+            catch (Exception ex) when (ex is ArgumentException or NotSupportedException)
             {
                 return Err.Create(
                     ManageFileValidationError.InvalidGrepPattern,

@@ -74,6 +74,8 @@ public class ManageFileValidationTests
             ManageFileValidation.ValidateOperations(Read, null, "a", 1).LeftToList().Single().Message);
         Assert.Equal(ManageFileValidationError.InvalidGrepPattern,
             ManageFileValidation.ValidateOperations(Read, null, "(").LeftToList().Single().ErrorCode);
+        Assert.Equal(ManageFileValidationError.InvalidGrepPattern,
+            ManageFileValidation.ValidateOperations(Read, null, "err(?=or)").LeftToList().Single().ErrorCode);
         Assert.True(ManageFileValidation.ValidateOperations(Read, null, "^err.*").IsRight);
     }
 }
