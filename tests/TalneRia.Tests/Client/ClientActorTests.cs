@@ -62,7 +62,7 @@ public class ClientActorTests : Akka.TestKit.Xunit2.TestKit
     }
 
     [Fact]
-    public void C2_ListPrinters_reaches_the_SignalR_actor_with_the_CUPS_printer()
+    public void ListPrinters_reaches_the_SignalR_actor_with_the_CUPS_printer()
     {
         var (supervisor, signalR) = StartSupervisor();
         supervisor.Tell(new ExecuteCommand(1, "{\"type\": \"ListPrintersCommand\"}"));
@@ -103,7 +103,7 @@ public class ClientActorTests : Akka.TestKit.Xunit2.TestKit
     }
 
     [Fact]
-    public async Task C3_Print_fits_a_downloaded_image_on_the_page_of_a_PDF()
+    public async Task Print_fits_a_downloaded_image_on_the_page_of_a_PDF()
     {
         using var image = new Bitmap(300, 100);
         using (var graphics = Graphics.FromImage(image)) graphics.Clear(Color.DarkBlue);

@@ -27,7 +27,7 @@ public class EndToEndTests(StandInServer server)
     }
 
     [Fact]
-    public async Task C1_client_runs_a_command_sent_through_the_gateway()
+    public async Task Client_runs_a_command_sent_through_the_gateway()
     {
         var targets = GatewayTargetsTests.Targets(("e2e:demo:ServerUrl", server.Url + "/api/"), ("e2e:demo:ApiKey", "demo-api-key"));
         await using var client = ClientHost.Create(["-e", "e2e", "-p", "demo", "--urls", "http://127.0.0.1:0"], targets);

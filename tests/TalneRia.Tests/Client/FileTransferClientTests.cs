@@ -24,7 +24,7 @@ public class FileTransferClientTests
     }
 
     [Fact]
-    public async Task C6_retries_three_times()
+    public async Task Retries_three_times()
     {
         Assert.Equal((HttpStatusCode.OK, 3), await Get(2));
         Assert.Equal((HttpStatusCode.InternalServerError, 4), await Get(10));

@@ -66,7 +66,7 @@ public class HtmxTests() : Akka.TestKit.Xunit2.TestKit(ClientActorTests.Setup(se
     private IActorRef HtmxDriver() => Sys.ActorOf(DependencyResolver.For(Sys).Props<Driver>(), "htmxDriver");
 
     [Fact]
-    public async Task C5_frames_reach_the_page_and_connected_browsers()
+    public async Task Frames_reach_the_page_and_connected_browsers()
     {
         var supervisor = CreateTestProbe();
         Sys.ActorOf(Props.Create(() => new ClientActorTests.Forward(supervisor)), "commandSupervisor");

@@ -40,7 +40,7 @@ public class WinWeighTests : Akka.TestKit.Xunit2.TestKit
     private static JObject Get(string item) => new() { ["GET"] = new JArray(item) };
 
     [Fact]
-    public void C4_each_command_kind_runs_through_the_driver_and_terminal()
+    public void Each_command_kind_runs_through_the_driver_and_terminal()
     {
         _terminal.Items["SGCT.Value"] = "1200";
         Driver($"127.0.0.1:{_terminal.Port}").Tell(new InitializeDriverMessage());

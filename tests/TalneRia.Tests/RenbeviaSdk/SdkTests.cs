@@ -27,7 +27,7 @@ public class SdkTests(StandInServer server)
     }
 
     [Fact]
-    public async Task K1_signs_in_with_an_api_key_and_uses_the_token()
+    public async Task Signs_in_with_an_api_key_and_uses_the_token()
     {
         var login = server.Get<RenbeviaLoginService>();
         var auth = await login.ApiKeyLogin("demo-api-key");
@@ -66,7 +66,7 @@ public class SdkTests(StandInServer server)
     }
 
     [Fact]
-    public async Task K2_queries_entities_with_a_filter_and_pages()
+    public async Task Queries_entities_with_a_filter_and_pages()
     {
         var type = await NewType(new { name = "a", qty = 1 }, new { name = "b", qty = 5 }, new { name = "c", qty = 9 }, new { name = "d", qty = 2 });
         var filter = DataFilter.Or(DataFilter.And(DataFilter.GreaterThan("qty", 1), DataFilter.LessThan("qty", 9)), DataFilter.Equals("name", "a"));
@@ -175,7 +175,7 @@ public class SdkTests(StandInServer server)
     }
 
     [Fact]
-    public async Task K3_renders_templates_and_sends_email()
+    public async Task Renders_templates_and_sends_email()
     {
         var email = server.Get<RenbeviaEmailInterface>();
         Assert.Equal("Hello Ada, your order 7 is ready.", await email.RenderTemplate(Key, "order-ready", new { name = "Ada", order = 7 }));
@@ -187,7 +187,7 @@ public class SdkTests(StandInServer server)
     }
 
     [Fact]
-    public async Task K4_sends_gateway_messages_and_registers_callbacks()
+    public async Task Sends_gateway_messages_and_registers_callbacks()
     {
         var gateway = server.Get<TalneRiaInterface>();
         var sent = await gateway.SendMessage(Key, "u-1", new JObject { ["type"] = "ListPrintersCommand" });
@@ -199,7 +199,7 @@ public class SdkTests(StandInServer server)
     }
 
     [Fact]
-    public async Task K5_polls_changes_lists_users_and_builds_urls()
+    public async Task Polls_changes_lists_users_and_builds_urls()
     {
         var sync = server.Get<RenbeviaQueueSyncInterface>();
         var token = (await server.Get<RenbeviaLoginService>().ApiKeyLogin("demo-api-key"))!.Token;

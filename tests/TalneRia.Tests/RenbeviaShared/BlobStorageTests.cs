@@ -25,7 +25,7 @@ public class BlobStorageTests
     private static MemoryStream Text(string text) => new(Encoding.UTF8.GetBytes(text));
 
     [Fact]
-    public async Task R1_uploads_reads_and_deletes_a_blob()
+    public async Task Uploads_reads_and_deletes_a_blob()
     {
         var container = NewContainer();
         var url = await Blobs.UploadBlob(container, "a/b.txt", Text("hello"), "text/plain");
@@ -108,7 +108,7 @@ public class BlobStorageTests
     }
 
     [Fact]
-    public async Task R2_uploads_a_public_file_into_web()
+    public async Task Uploads_a_public_file_into_web()
     {
         var mediator = _services.GetRequiredService<IMediator>();
         var name = Guid.NewGuid().ToString("N") + ".png";

@@ -12,7 +12,7 @@ public class ErrTests
     public enum OtherError { Missing }
 
     [Fact]
-    public void R3_creates_appends_and_prints_errors()
+    public void Creates_appends_and_prints_errors()
     {
         var err = Err.Create(OrderError.Declined, "card declined", ["Lines", 2, "Qty"])
             .Append(Err.Create(OrderError.ValidationFailed, "bad qty"));

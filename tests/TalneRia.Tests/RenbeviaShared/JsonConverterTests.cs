@@ -47,7 +47,7 @@ public class JsonConverterTests
     public record Notice(string Data) : ServiceBusMessageBase(Data);
 
     [Fact]
-    public void R6_creation_converters_pick_the_type_from_the_fields()
+    public void Creation_converters_pick_the_type_from_the_fields()
     {
         var box = Assert.IsType<Box>(JsonConvert.DeserializeObject<Shape>("{\"WIDTH\":2,\"height\":3}", new ShapeConverter()));
         Assert.Equal((2, 3), (box.Width, box.Height));

@@ -18,7 +18,7 @@ public class LoggingTests
     }
 
     [Fact]
-    public void R5_default_logger_drops_filtered_messages()
+    public void Default_logger_drops_filtered_messages()
     {
         var sink = new Collect();
         using var logger = new LoggerConfiguration().AddRenbeviaDefaults().WriteTo.Sink(sink).CreateLogger();

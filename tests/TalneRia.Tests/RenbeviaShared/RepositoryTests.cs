@@ -61,7 +61,7 @@ public class RepositoryTests : IDisposable
     }
 
     [Fact]
-    public async Task R4_repository_never_returns_another_applications_row()
+    public async Task Repository_never_returns_another_applications_row()
     {
         await AddWidget("mine", 1);
         await AddWidget("theirs", 2);

@@ -11,7 +11,7 @@ namespace TalneRia.Tests.RenbeviaShared;
 public class UtilityTests
 {
     [Fact]
-    public void R7_client_urls()
+    public void Client_urls()
     {
         var urls = new ClientUrlGenerator();
         Assert.Equal("https://app.example/api/user-access/activate?redirectUrl=https://app.example/#/activate-account/a%2Bb", urls.GetActivateUrl("app.example", "a+b"));
@@ -47,7 +47,7 @@ public class UtilityTests
     }
 
     [Fact]
-    public void R8_profiling_nests_sections_and_averages_timings()
+    public void Profiling_nests_sections_and_averages_timings()
     {
         var profiler = new Recording();
         profiler.Start("Import");
@@ -79,7 +79,7 @@ public class UtilityTests
     }
 
     [Fact]
-    public void R9_paging_and_page_sizes()
+    public void Paging_and_page_sizes()
     {
         Assert.Equal(Paging.Optimal("c"), Paging.Parse(-1, "c"));
         Assert.Equal(Paging.Exact(0, null), Paging.Parse(0, null));

@@ -7,7 +7,7 @@ namespace TalneRia.Tests.Specification;
 public class ResolvedSpecificationTests
 {
     [Fact]
-    public void S2_resolves_and_simplifies_a_tree()
+    public void Resolves_and_simplifies_a_tree()
     {
         var spec = ComparisonSpecification.WithObjectValue("a", EQ, 1)
             .And(ComparisonSpecification.WithJsonValue("b", IN, "[]").Or(TrueSpecification.INSTANCE));

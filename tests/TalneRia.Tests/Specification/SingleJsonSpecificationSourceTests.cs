@@ -25,7 +25,7 @@ public class SingleJsonSpecificationSourceTests
         Source.Matches(ComparisonSpecification.WithJsonValue(field, op, json));
 
     [Fact]
-    public async Task S3_matches_queries_and_selects()
+    public async Task Matches_queries_and_selects()
     {
         var spec = ComparisonSpecification.WithJsonValue("age", GEQ, "18").And(ComparisonSpecification.WithJsonValue("name", STRSTART, "\"bob\""));
         Assert.True(Source.Matches(spec));

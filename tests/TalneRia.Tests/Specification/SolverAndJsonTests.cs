@@ -12,7 +12,7 @@ public class SolverAndJsonTests
         new() { InputName = name, Specification = spec, Source = new SingleJsonSpecificationSource(JObject.Parse(entity)) };
 
     [Fact]
-    public async Task S4_solves_two_inputs_sharing_a_variable()
+    public async Task Solves_two_inputs_sharing_a_variable()
     {
         var solution = await new SpecificationSolver().Solve(new SpecificationProblem
         {
@@ -47,7 +47,7 @@ public class SolverAndJsonTests
     }
 
     [Fact]
-    public void S5_writes_and_reads_trees_with_type()
+    public void Writes_and_reads_trees_with_type()
     {
         var converter = new SpecificationJsonConverter();
         SpecificationBase spec = ComparisonSpecification.WithObjectValue("a", GT, 1).Or(TrueSpecification.INSTANCE);

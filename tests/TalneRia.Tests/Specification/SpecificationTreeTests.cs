@@ -9,7 +9,7 @@ public class SpecificationTreeTests
     private static ComparisonSpecification Cmp(string field, object value) => ComparisonSpecification.WithObjectValue(field, EQ, value);
 
     [Fact]
-    public void S1_builds_and_rewrites_a_tree()
+    public void Builds_and_rewrites_a_tree()
     {
         var spec = Cmp("a", 1).And(ComparisonSpecification.WithVariable("b", EQ, "x")).Or(Cmp("c", "z"));
         var rewritten = spec.ScopedTo("order").AssignVariables(new VariableAssignment(new() { ["x"] = 5 }));

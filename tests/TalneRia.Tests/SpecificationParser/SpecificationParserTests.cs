@@ -18,7 +18,7 @@ public class SpecificationParserTests
     private static ComparisonSpecification Comparison(string text) => Assert.IsType<ComparisonSpecification>(Parse(text));
 
     [Fact]
-    public void P1_parses_a_filter_into_a_tree()
+    public void Parses_a_filter_into_a_tree()
     {
         var spec = Assert.IsType<BooleanSpecification>(Parse("(age GEQ 18 AND name EQ \"Bob\")"));
         Assert.Equal(EBooleanOperators.AND, spec.SpecOperator);
@@ -29,7 +29,7 @@ public class SpecificationParserTests
     }
 
     [Fact]
-    public async Task P2_formats_a_tree_and_a_resolved_tree()
+    public async Task Formats_a_tree_and_a_resolved_tree()
     {
         var formatter = new SpecificationFormatter();
         var spec = ComparisonSpecification.WithObjectValue("a", EComparisonOperators.EQ, 1)
