@@ -138,7 +138,7 @@ public class SingleJsonSpecificationSource : ISpecificationSource
     }
 
     /// <summary>
-    /// Ordering operators compare as longs. If either side does not convert, the result is false,
+    /// Ordering operators compare as decimals. If either side does not convert, the result is false,
     /// so LT and GEQ can both be false for the same pair.
     /// </summary>
     private bool MatchesComparison(JToken? entityValue, EComparisonOperators op, JToken? comparisonValue)
@@ -156,30 +156,30 @@ public class SingleJsonSpecificationSource : ISpecificationSource
             case EComparisonOperators.LT:
                 // Example: the string "10" against the integer 9 converts to 10 and 9, so GT
                 // holds.
-                if (TryConvertToDecimal(entityValue, out var longEntityLT) && TryConvertToDecimal(comparisonValue, out var longComparisonLT))
+                if (TryConvertToDecimal(entityValue, out var entityLT) && TryConvertToDecimal(comparisonValue, out var comparisonLT))
                 {
-                    return longEntityLT < longComparisonLT;
+                    return entityLT < comparisonLT;
                 }
 
                 return false;
             case EComparisonOperators.LEQ:
-                if (TryConvertToDecimal(entityValue, out var longEntityLEQ) && TryConvertToDecimal(comparisonValue, out var longComparisonLEQ))
+                if (TryConvertToDecimal(entityValue, out var entityLEQ) && TryConvertToDecimal(comparisonValue, out var comparisonLEQ))
                 {
-                    return longEntityLEQ <= longComparisonLEQ;
+                    return entityLEQ <= comparisonLEQ;
                 }
 
                 return false;
             case EComparisonOperators.GT:
-                if (TryConvertToDecimal(entityValue, out var longEntityGT) && TryConvertToDecimal(comparisonValue, out var longComparisonGT))
+                if (TryConvertToDecimal(entityValue, out var entityGT) && TryConvertToDecimal(comparisonValue, out var comparisonGT))
                 {
-                    return longEntityGT > longComparisonGT;
+                    return entityGT > comparisonGT;
                 }
 
                 return false;
             case EComparisonOperators.GEQ:
-                if (TryConvertToDecimal(entityValue, out var longEntityGEQ) && TryConvertToDecimal(comparisonValue, out var longComparisonGEQ))
+                if (TryConvertToDecimal(entityValue, out var entityGEQ) && TryConvertToDecimal(comparisonValue, out var comparisonGEQ))
                 {
-                    return longEntityGEQ >= longComparisonGEQ;
+                    return entityGEQ >= comparisonGEQ;
                 }
 
                 return false;
@@ -319,18 +319,18 @@ public class SingleJsonSpecificationSource : ISpecificationSource
     /// <summary>
     /// A string counts only if long.TryParse accepts it, so "12" converts but "1.5" does not.
     /// </summary>
-    private bool TryConvertToDecimal(JToken entityValue, out decimal? res)
+    private bool TryConvertToDecimal(JToken token, out decimal? res)
     {
-        switch (entityValue)
+        switch (token)
         {
-            case JValue { Type: JTokenType.Integer } jEntityValue:
-                res = jEntityValue.Value<decimal>();
+            case JValue { Type: JTokenType.Integer } jValue:
+                res = jValue.Value<decimal>();
                 return true;
-            case JValue { Type: JTokenType.Float } jEntityValue:
-                res = jEntityValue.Value<decimal>();
+            case JValue { Type: JTokenType.Float } jValue:
+                res = jValue.Value<decimal>();
                 return true;
-            case JValue { Type: JTokenType.String } jEntityValue
-                when long.TryParse(jEntityValue.Value<string>(), out var longVal):
+            case JValue { Type: JTokenType.String } jValue
+                when long.TryParse(jValue.Value<string>(), out var longVal):
                 res = longVal;
                 return true;
             default:

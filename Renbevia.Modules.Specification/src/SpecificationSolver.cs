@@ -52,16 +52,16 @@ public class SpecificationSolver : ISpecificationSolver {
                 foreach (var input in inputs.Sources) {
                     var specificationWithoutVariables = AssignOrWeaken(input.Specification, allVariables, currentAssignment);
 
-                    var res = new SpecificationOutput {
-                                                          InputName = input.InputName,
-                                                          FirstCandidate = await input.Source.FirstOrNull(specificationWithoutVariables)
-                                                      };
+                    var output = new SpecificationOutput {
+                                                             InputName = input.InputName,
+                                                             FirstCandidate = await input.Source.FirstOrNull(specificationWithoutVariables)
+                                                         };
 
-                    outputs.Add(res);
+                    outputs.Add(output);
 
                     // Stops at the first source with no hit, so Outputs may be shorter than
                     // Sources on failure.
-                    if (res.FirstCandidate == null) {
+                    if (output.FirstCandidate == null) {
                         break;
                     }
                 }
@@ -82,7 +82,7 @@ public class SpecificationSolver : ISpecificationSolver {
 
                 var relevantSources = sourcesByVariables[variableToResolveIx];
 
-                var candidatesBySource = new List<(SpecificationWithSource, int)>();
+                var candidatesBySource = new List<(SpecificationWithSource Source, int Count)>();
 
                 // Counts matches per source with unbound variables weakened to true; a zero count
                 // means this branch cannot succeed, so the remaining sources are skipped.
@@ -100,35 +100,35 @@ public class SpecificationSolver : ISpecificationSolver {
 
                 // Picks the source with the fewest matches to draw candidate values from, keeping
                 // the branching small. For example counts 40 and 3 choose the source with 3.
-                var (source2, count2) = candidatesBySource.OrderBy(x => x.Item2).First();
+                var (chosenSource, chosenCount) = candidatesBySource.OrderBy(x => x.Count).First();
 
-                if (count2 == 0) {
+                if (chosenCount == 0) {
                     continue;
                 }
 
                 // Constrains the chosen source with the variables bound so far, so drawn values
                 // stay consistent with them.
-                var mySpec = AssignOrWeaken(source2.Specification, allVariables, currentAssignment);
+                var chosenSpecification = AssignOrWeaken(chosenSource.Specification, allVariables, currentAssignment);
 
                 // Collects every field the variable is compared on in this source, regardless of
                 // operator.
-                var propertiesOfVariable = source2.Specification.Fold(new List<string>(), (acc, cur) => {
-                                                                                              if (cur is ComparisonSpecification
-                                                                                                           {
-                                                                                                               Variable: { } variable
-                                                                                                           } comp
-                                                                                                && variable == variableToResolve) {
-                                                                                                  acc.Add(comp.FieldName);
-                                                                                              }
+                var propertiesOfVariable = chosenSource.Specification.Fold(new List<string>(), (acc, cur) => {
+                                                                                                   if (cur is ComparisonSpecification
+                                                                                                                {
+                                                                                                                    Variable: { } variable
+                                                                                                                } comp
+                                                                                                     && variable == variableToResolve) {
+                                                                                                       acc.Add(comp.FieldName);
+                                                                                                   }
 
-                                                                                              return acc;
-                                                                                          });
+                                                                                                   return acc;
+                                                                                               });
 
                 // Set removes duplicate values drawn from several fields.
                 var values = new HashSet<JToken>();
 
                 foreach (var property in propertiesOfVariable) {
-                    values.AddRange(await source2.Source.SelectValues(mySpec, property));
+                    values.AddRange(await chosenSource.Source.SelectValues(chosenSpecification, property));
                 }
 
                 foreach (var candidate in values) {

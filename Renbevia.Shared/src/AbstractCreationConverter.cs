@@ -15,8 +15,8 @@ public abstract class AbstractCreationConverter<T> : CustomCreationConverter<T> 
 
     private readonly AsyncLocal<System.Type?> _type = new();
 
-    protected void Register<TImplmentation>(string[] fields) where TImplmentation : T =>
-        _typeConfigs.Add(new ConverterConfig(typeof(TImplmentation), fields));
+    protected void Register<TImplementation>(string[] fields) where TImplementation : T =>
+        _typeConfigs.Add(new ConverterConfig(typeof(TImplementation), fields));
     
     /// <summary>
     /// Registration order decides ties: the first entry whose fields all exist wins, and an entry
@@ -28,7 +28,7 @@ public abstract class AbstractCreationConverter<T> : CustomCreationConverter<T> 
 
     protected static bool FieldExists(string fieldName, Newtonsoft.Json.Linq.JObject jObject)
     {
-        return jObject.TryGetValue(fieldName, StringComparison.InvariantCultureIgnoreCase, out var token);
+        return jObject.TryGetValue(fieldName, StringComparison.InvariantCultureIgnoreCase, out _);
     }
 
     public override object ReadJson(JsonReader reader, System.Type objectType, object? existingValue, JsonSerializer serializer)

@@ -168,12 +168,12 @@ namespace Renbevia.Shared
                 if (stream.CanSeek) stream.Position = start;
                 BlobClient blobClient = container.GetBlobClient(fileName);
 
-                BlobHttpHeaders? options = new()
+                BlobHttpHeaders? headers = new()
                 {
                     ContentType = contentType
                 };
 
-                await blobClient.UploadAsync(stream, options);
+                await blobClient.UploadAsync(stream, headers);
 
                 return blobClient.Uri.ToString();
             });

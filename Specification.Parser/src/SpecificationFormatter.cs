@@ -73,8 +73,8 @@ public class SpecificationFormatter : ISpecificationFormatter
     {
         // Position is binding strength: And binds tighter than Or. A child with the same operator
         // as its parent is never wrapped.
-        EBooleanOperators[] b = { EBooleanOperators.AND, EBooleanOperators.OR };
-        return System.Array.IndexOf(b, opA) > System.Array.IndexOf(b, opB);
+        EBooleanOperators[] tightestFirst = { EBooleanOperators.AND, EBooleanOperators.OR };
+        return System.Array.IndexOf(tightestFirst, opA) > System.Array.IndexOf(tightestFirst, opB);
     }
 
     private class SpecificationFormatVisitor : ISpecificationVisitor

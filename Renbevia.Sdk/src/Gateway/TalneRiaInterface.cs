@@ -221,10 +221,10 @@ public class TalneRiaInterface : ITalneRiaInterface
         // There are 6 attempts in all (tryCount 0 to 5). Waits between them total at most
         // 250+500+1000+2000+4000 = 7750 ms.
         int[] waitTimes = [250, 500, 1000, 2000, 4000];
-        int totalTryCount = 5;
+        int maxRetries = 5;
 
 
-        for (int tryCount = 0; tryCount <= totalTryCount; ++tryCount)
+        for (int tryCount = 0; tryCount <= maxRetries; ++tryCount)
         {
             // Clamps the index to the last wait. On the final attempt the code returns or throws
             // before reaching the delay.
@@ -260,9 +260,9 @@ public class TalneRiaInterface : ITalneRiaInterface
                     res.Dispose();
                     // On the last attempt the catch filter doesn't match, so this exception
                     // reaches the caller.
-                    if (tryCount == totalTryCount)
+                    if (tryCount == maxRetries)
                     {
-                        throw new HttpRequestException($"Request failed after {totalTryCount} retries with status code {res.StatusCode}");
+                        throw new HttpRequestException($"Request failed after {maxRetries} retries with status code {res.StatusCode}");
                     }
                     Log.Warning("Performing request to API gave error status, path = {Path}, status = {Status}, going to retry", path, res.StatusCode);
                 }
@@ -271,7 +271,7 @@ public class TalneRiaInterface : ITalneRiaInterface
                     return res;
                 }
             }
-            catch (Exception e) when (tryCount < totalTryCount)
+            catch (Exception e) when (tryCount < maxRetries)
             {
                 Log.Warning(e, "Performing request to API failed, path = {Path}, going to retry", path);
                 res?.Dispose();
@@ -280,6 +280,6 @@ public class TalneRiaInterface : ITalneRiaInterface
             await Task.Delay(waitTime);
         }
 
-        throw new HttpRequestException($"Request failed after {totalTryCount} retries");
+        throw new HttpRequestException($"Request failed after {maxRetries} retries");
     }
 }

@@ -50,8 +50,8 @@ public class RenbeviaQueueSyncInterface
 
         if (res.StatusCode == HttpStatusCode.OK)
         {
-            var body = JsonConvert.DeserializeObject<QueueChangeDto>(await res.Content.ReadAsStringAsync());
-            return new RenbeviaEntityResult<QueueChangeDto>.SuccessRenbeviaEntityResult(body);
+            var change = JsonConvert.DeserializeObject<QueueChangeDto>(await res.Content.ReadAsStringAsync());
+            return new RenbeviaEntityResult<QueueChangeDto>.SuccessRenbeviaEntityResult(change);
         }
 
         if (res.StatusCode == HttpStatusCode.NoContent)

@@ -18,9 +18,9 @@ public abstract class AbstractCreationConverter<T>
     /// <summary>
     /// Register more specific types first: the first one whose fields are all present wins.
     /// </summary>
-    protected void Register<TImplmentation>(string[] fields) where TImplmentation : T
+    protected void Register<TImplementation>(string[] fields) where TImplementation : T
     {
-        _typeConfigs.Add(new ConverterConfig(typeof(TImplmentation), fields));
+        _typeConfigs.Add(new ConverterConfig(typeof(TImplementation), fields));
     }
 
     protected virtual Type GetType(JObject jObject)
@@ -48,10 +48,10 @@ public abstract class AbstractCreationConverter<T>
     public override T Create(Type objectType)
     {
         // Throws when the type has no parameterless constructor or is not a T.
-        if (Activator.CreateInstance(objectType) is not T theClass)
+        if (Activator.CreateInstance(objectType) is not T instance)
             throw new InvalidOperationException($"Failed to create an instance of type {objectType.Name} using its parameterless constructor.");
 
-        return theClass;
+        return instance;
     }
 
     protected static bool FieldExists(string fieldName, JObject jObject)

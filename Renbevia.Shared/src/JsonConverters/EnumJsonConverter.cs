@@ -20,7 +20,7 @@ public class EnumJsonConverter<TEnum> : JsonConverter<TEnum>
         // throws on the duplicate key.
         var enums = Enum.GetValues<TEnum>()
             .Select(static value => value.ToString())
-            .Select(static value => typeof(TEnum).GetMember(value.ToString()).First())
+            .Select(static name => typeof(TEnum).GetMember(name).First())
             .Select(static member => (member, member.GetCustomAttribute<JsonPropertyAttribute>(false)?.PropertyName ?? member.Name))
             .Select(static tuple => (Enum.Parse<TEnum>(tuple.Item1.Name), tuple.Item2))
             .ToList();

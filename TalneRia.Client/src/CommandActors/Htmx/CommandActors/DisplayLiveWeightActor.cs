@@ -56,16 +56,16 @@ namespace TalneRia.Client.CommandActors.Htmx.CommandActors
             Receive<CommandFinished>(Failed);
             Receive<StreamResult>(StreamResult);
         }
-        private void Failed(CommandFinished obj)
+        private void Failed(CommandFinished finished)
         {
             // The subscription has ended, so the error text is pushed to the frame at once.
-            _latestValue = new JValue("Error: " + obj.Result.ToJson());
+            _latestValue = new JValue("Error: " + finished.Result.ToJson());
             Context.ActorSelection("/user/htmxDriver")
                 .Tell(new PatchFrame(_command.FrameName, GetMarkup(), null));
         }
-        private void StreamResult(StreamResult obj)
+        private void StreamResult(StreamResult streamed)
         {
-            _latestValue = obj.Result;
+            _latestValue = streamed.Result;
             Context.ActorSelection("/user/htmxDriver")
                 .Tell(new PatchFrame(_command.FrameName, GetMarkup(), null));
         }

@@ -30,8 +30,8 @@ public class WinWeighDriverMailbox : UnboundedStablePriorityMailbox
             case AsyncCommand asyncCommand:
                 priority = asyncCommand.Priority;
                 break;
-            case Poll init:
-                priority = init.Priority;
+            case Poll poll:
+                priority = poll.Priority;
                 break;
             // Unrecognised messages get 2, so they wait behind setup and anything with a lower
             // priority.
