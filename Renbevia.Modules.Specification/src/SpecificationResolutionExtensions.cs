@@ -18,8 +18,7 @@ public static class SpecificationResolutionExtensions
             case BooleanSpecification booleanSpecification:
                 // The left side is resolved first. Either short-circuits, so a left error is
                 // returned without resolving the right side.
-                var left = booleanSpecification.LeftSpecification.ToResolved();
-                return left.SelectMany(left =>
+                return booleanSpecification.LeftSpecification.ToResolved().SelectMany(left =>
                     booleanSpecification.RightSpecification.ToResolved(),
                     (left, right) => (ResolvedSpecification)new ResolvedBooleanSpecification(left, right, booleanSpecification.SpecOperator));
             case ComparisonSpecification comparisonSpecification:

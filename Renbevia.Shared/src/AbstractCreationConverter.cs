@@ -39,10 +39,9 @@ public abstract class AbstractCreationConverter<T> : CustomCreationConverter<T> 
         if (reader.TokenType == JsonToken.Null)
             return null;
         var jObject = Newtonsoft.Json.Linq.JObject.Load(reader);
-        var type = GetType(jObject);
         // Create receives only objectType, so the chosen type is handed over through this
         // property.
-        Type = type;
+        Type = GetType(jObject);
         return base.ReadJson(jObject.CreateReader(), objectType, existingValue, serializer);
     }
 

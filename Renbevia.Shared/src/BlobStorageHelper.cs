@@ -42,9 +42,7 @@ namespace Renbevia.Shared
             var serviceClient = GetStorageAccount();
             // Creating a container client makes no network call, so whether the container exists
             // only shows up when an operation runs.
-            var blobContainerClient = serviceClient.GetBlobContainerClient(containerName);
-
-            return blobContainerClient;
+            return serviceClient.GetBlobContainerClient(containerName);
         }
 
         public string GetAttachmentPath(int applicationId, int entityTypeId, Guid guid,
@@ -115,9 +113,7 @@ namespace Renbevia.Shared
                 using var stream = new MemoryStream();
                 await blobClient.DownloadToAsync(stream);
 
-                var array = stream.ToArray();
-
-                return array;
+                return stream.ToArray();
             }
             catch (Azure.RequestFailedException ex) when (ex.Status == 404) // BlobNotFound
             {
@@ -163,7 +159,7 @@ namespace Renbevia.Shared
         {
             // A retry after creating the container reads the stream again from the same start.
             var start = stream.CanSeek ? stream.Position : 0;
-            var blobUrl = await WithContainerRetry(containerName, async (container) =>
+            return await WithContainerRetry(containerName, async (container) =>
             {
                 if (stream.CanSeek) stream.Position = start;
                 BlobClient blobClient = container.GetBlobClient(fileName);
@@ -177,8 +173,6 @@ namespace Renbevia.Shared
 
                 return blobClient.Uri.ToString();
             });
-
-            return blobUrl;
         }
 
         public async Task CopyBlob(string sourceContainerName, string sourceFileName,
@@ -229,17 +223,14 @@ namespace Renbevia.Shared
 
             sasBuilder.SetPermissions(BlobContainerSasPermissions.Write|
                                       BlobContainerSasPermissions.Create);
-            var sasUri = blobClient.GenerateSasUri(sasBuilder);
-
-            return sasUri.ToString();
+            return blobClient.GenerateSasUri(sasBuilder).ToString();
         }
 
         public async Task<bool> CheckBlobExists(string containerName, string fileName)
         {
             var containerClient = GetBlobContainer(containerName);
             var blobClient = containerClient.GetBlobClient(fileName);
-            var response = await blobClient.ExistsAsync();
-            return response;
+            return await blobClient.ExistsAsync();
         }
 
         public async Task<Either<Err<UploadPublicFileError>, UploadPublicFileResult>> Handle(
@@ -258,12 +249,9 @@ namespace Renbevia.Shared
                     return Err.Create(UploadPublicFileError.Unknown, "Invalid file name", [nameof(command.FileName)]);
                 }
 
-                // "$web" is the container that the storage static website serves from.
-                var       blobUrl      = await UploadBlob("$web", filePath, stream, command.ContentType);
+                var       blobUrl      = await UploadBlob(IBlobStorageHelper.PUBLIC_FILES_CONTAINER, filePath, stream, command.ContentType);
 
-                var publicAccessUrl = PublicAccessUrl(blobUrl, filePath);
-
-                return new UploadPublicFileResult(publicAccessUrl);
+                return new UploadPublicFileResult(PublicAccessUrl(blobUrl, filePath));
             }
             catch (Exception ex)
             {

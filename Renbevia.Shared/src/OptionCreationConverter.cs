@@ -21,9 +21,7 @@ public class OptionCreationConverter<T> : CustomCreationConverter<Option<T>>
             return Option<T>.None;
         }
         
-        var value = serializer.Deserialize<T>(jToken.CreateReader())!;
-        
-        return Option<T>.Some(value);
+        return Option<T>.Some(serializer.Deserialize<T>(jToken.CreateReader())!);
     }
 
     // CustomCreationConverter only reads by default; this one writes its Option<T> too.

@@ -28,7 +28,7 @@ namespace Renbevia.Modules.Specification.Dtos
             JToken jToken = JToken.Load(reader);
             
             // A JSON null yields null rather than an error.
-            if (jToken is JValue && ((JValue)jToken).Type == JTokenType.Null)
+            if (jToken is JValue { Type: JTokenType.Null })
             {
                 return null;
             }

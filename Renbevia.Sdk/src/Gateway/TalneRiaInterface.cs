@@ -66,13 +66,11 @@ public class TalneRiaInterface : ITalneRiaInterface
             {
                 // A 2xx body that isn't an integer throws FormatException, which the catch below
                 // turns into a failed result.
-                var messageId = int.Parse(responseString);
-                var result = new SendMessageResult
+                return new SendMessageResult
                 {
                     Success = true,
-                    MessageId = messageId
+                    MessageId = int.Parse(responseString)
                 };
-                return result;
             }
             else
             {
@@ -141,12 +139,11 @@ public class TalneRiaInterface : ITalneRiaInterface
             var responseString = await res.Content.ReadAsStringAsync();
             if (res.StatusCode == System.Net.HttpStatusCode.OK)
             {
-                var result = new PollResult
+                return new PollResult
                 {
                     Success = true,
                     Result = JObject.Parse(responseString)
                 };
-                return result;
             }
             else
             {
@@ -184,13 +181,11 @@ public class TalneRiaInterface : ITalneRiaInterface
 
             if (res.IsSuccessStatusCode)
             {
-                var callbackId = int.Parse(responseString);
-                var result = new RegisterCallbackResult
+                return new RegisterCallbackResult
                 {
                     Success = true,
-                    CallbackId = callbackId
+                    CallbackId = int.Parse(responseString)
                 };
-                return result;
             }
             else
             {

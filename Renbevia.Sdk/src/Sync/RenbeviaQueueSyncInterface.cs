@@ -59,8 +59,6 @@ public class RenbeviaQueueSyncInterface
             return new RenbeviaEntityResult<QueueChangeDto>.SuccessRenbeviaEntityResult(null);
         }
 
-        var statusCode = res.StatusCode;
-        var bodyString = await res.Content.ReadAsStringAsync();
-        return new RenbeviaEntityResult<QueueChangeDto>.ErrorRenbeviaEntityResult(statusCode, bodyString);
+        return new RenbeviaEntityResult<QueueChangeDto>.ErrorRenbeviaEntityResult(res.StatusCode, await res.Content.ReadAsStringAsync());
     }
 }

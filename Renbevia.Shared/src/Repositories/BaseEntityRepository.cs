@@ -39,14 +39,12 @@ public abstract class BaseEntityRepository<TContext, T>(TContext dbContext)
 
     public virtual async Task<T[]> GetAll(int applicationId)
     {
-        var result = await Entities.Where(x => x.ApplicationId == applicationId).ToArrayAsync();
-        return result;
+        return await Entities.Where(x => x.ApplicationId == applicationId).ToArrayAsync();
     }
 
     public virtual async Task<T> GetById(int applicationId, int id)
     {
         // SingleAsync throws when no row matches, unlike FindById which returns null.
-        var result = await Entities.Where(x => x.ApplicationId == applicationId).SingleAsync(x => x.Id == id);
-        return result;
+        return await Entities.Where(x => x.ApplicationId == applicationId).SingleAsync(x => x.Id == id);
     }
 }

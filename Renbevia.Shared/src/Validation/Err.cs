@@ -126,11 +126,10 @@ public abstract record Err
     // Path segments are joined with dots; for example, ["Lines", 2, "Qty"] gives "Lines.2.Qty".
     var pathString = string.Join('.', Path.Map(x => x.ToString()));
     // Literal token replacement is used here, and a null Message is printed as <empty>.
-    var msg = "[{{status}}] [{{path}}] {{message}}"
+    return "[{{status}}] [{{path}}] {{message}}"
       .Replace("{{status}}", Status)
       .Replace("{{path}}", pathString)
       .Replace("{{message}}", Message ?? "<empty>");
-    return msg;
   }
 
   public abstract Err Append(Err error);

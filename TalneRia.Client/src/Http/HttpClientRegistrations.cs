@@ -15,7 +15,7 @@ public static class HttpClientRegistrations
                 pipeline.AddRetry(new HttpRetryStrategyOptions
                 {
                     MaxRetryAttempts = 3,
-                    BackoffType = Polly.DelayBackoffType.Linear,
+                    BackoffType = DelayBackoffType.Linear,
                     Delay = TimeSpan.FromMilliseconds(200)
                 });
             });

@@ -76,13 +76,12 @@ namespace TalneRia.Client.CommandActors.Htmx.CommandActors
             // Only an integer JValue whose value is a long gets the "N0" format, so 1234567 shows
             // as "1,234,567 kg" under a comma-grouping culture; every other value is HTML-encoded
             // text.
-            var val = _latestValue switch
+            return _latestValue switch
             {
                 JValue { Type: JTokenType.Integer, Value: long weight } => $"<h1>{weight:N0} kg</h1>",
                 null => "<b>Waiting for weight</b>",
                 _ => "<h1>" + WebUtility.HtmlEncode(_latestValue?.ToString(CultureInfo.InvariantCulture) ?? "-") + "</h1>"
             };
-            return val;
         }
     }
 }

@@ -308,8 +308,7 @@ public abstract class AsyncActorBase<T> : WinWeighActorBase<T> where T : Command
     protected void SetParameter(string deviceItem, string parameter, int value)
     {
         var cmd = new JObject { ["PARAMETER"] = new JArray(deviceItem, parameter, value) };
-        var cmdMsg = new SyncCommand(cmd, ExpiryFromNow(), throwIfNotConnected: true, NextSeq());
-        Context.ActorSelection("/user/winWeighDriver").Tell(cmdMsg);
+        Context.ActorSelection("/user/winWeighDriver").Tell(new SyncCommand(cmd, ExpiryFromNow(), throwIfNotConnected: true, NextSeq()));
     }
 
     /// <summary>

@@ -52,7 +52,7 @@ public abstract class SubscribeActorBase<T> : ReceiveActor, ICommandActor<T>, IW
         Timers.StartPeriodicTimer(
             "heartbeat",
             new CommandHeartbeat(msg.MessageId),
-            TimeSpan.FromSeconds(10));
+            HeartbeatExtensions.Interval);
 
         // A faulted PreHandle task is turned into a failed PreHandleResult, so the actor always
         // reports back instead of hanging.
@@ -143,8 +143,7 @@ public abstract class SubscribeActorBase<T> : ReceiveActor, ICommandActor<T>, IW
 
     private void Poll(PollCommand msg)
     {
-        var deviceDriver = Context.ActorSelection("/user/winWeighDriver");
-        deviceDriver.Tell(new SyncCommand(_command, false));
+        Context.ActorSelection("/user/winWeighDriver").Tell(new SyncCommand(_command, false));
     }
 
     private void HandleCommandFailure(string error)
@@ -166,7 +165,7 @@ public abstract class SubscribeActorBase<T> : ReceiveActor, ICommandActor<T>, IW
             );
         result.IfLeft(error =>
             {
-                if( error.Contains("Could not convert UNKNOWN") )
+                if( error.Contains($"Could not convert {ResponseUtil.Unknown}") )
                 {
                     _commandSender.Tell(new CommandFinished(Message.MessageId, new FailedCommandResponse(error)));
                     Context.Stop(Self);
