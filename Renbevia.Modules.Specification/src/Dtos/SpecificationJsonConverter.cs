@@ -19,7 +19,7 @@ namespace Renbevia.Modules.Specification.Dtos
         {
             // Claims a requested type if any listed type is it or derives from it.
             return SupportedTypes
-                .Any(t => t.Item2 == typeToConvert || t.Item2.IsSubclassOf(typeToConvert));
+                .Any(t => t.Type == typeToConvert || t.Type.IsSubclassOf(typeToConvert));
         }
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
@@ -45,10 +45,10 @@ namespace Renbevia.Modules.Specification.Dtos
                 // Each tag appears twice, once for a rule and once for its transfer object, so the
                 // requested type (a base or a listed type itself) picks between them. First throws if
                 // no listed type matches.
-                var type = SupportedTypes.First(t => t.Item1 == typeName && (t.Item2 == objectType || t.Item2.IsSubclassOf(objectType)));
+                var type = SupportedTypes.First(t => t.Tag == typeName && (t.Type == objectType || t.Type.IsSubclassOf(objectType)));
                 // Deserializes without the passed serializer so this converter is not invoked
                 // again for the concrete type, but the caller's settings are not applied either.
-                return JsonConvert.DeserializeObject(jToken.ToString(), type.Item2);
+                return JsonConvert.DeserializeObject(jToken.ToString(), type.Type);
             }
             else
             {
@@ -60,21 +60,21 @@ namespace Renbevia.Modules.Specification.Dtos
         {
             JObject jo = JObject.FromObject(value);
             // Only exact runtime types are written. An unlisted subclass makes First throw.
-            var type = SupportedTypes.First(t => t.Item2 == value.GetType());
-            jo[TYPE_FIELD] = type.Item1;
+            var type = SupportedTypes.First(t => t.Type == value.GetType());
+            jo[TYPE_FIELD] = type.Tag;
             jo.WriteTo(writer);
         }
 
-        private static readonly List<Tuple<string, Type>> SupportedTypes = new()
+        private static readonly List<(string Tag, Type Type)> SupportedTypes = new()
         {
-            Tuple.Create("ComparisonSpecification", typeof(ComparisonSpecification)),
-            Tuple.Create("BooleanSpecification", typeof(BooleanSpecification)),
-            Tuple.Create("TrueSpecification", typeof(TrueSpecification)),
-            Tuple.Create("FalseSpecification", typeof(FalseSpecification)),
-            Tuple.Create("ComparisonSpecification", typeof(ComparisonSpecificationDto)),
-            Tuple.Create("BooleanSpecification", typeof(BooleanSpecificationDto)),
-            Tuple.Create("TrueSpecification", typeof(TrueSpecificationDto)),
-            Tuple.Create("FalseSpecification", typeof(FalseSpecificationDto))
+            ("ComparisonSpecification", typeof(ComparisonSpecification)),
+            ("BooleanSpecification", typeof(BooleanSpecification)),
+            ("TrueSpecification", typeof(TrueSpecification)),
+            ("FalseSpecification", typeof(FalseSpecification)),
+            ("ComparisonSpecification", typeof(ComparisonSpecificationDto)),
+            ("BooleanSpecification", typeof(BooleanSpecificationDto)),
+            ("TrueSpecification", typeof(TrueSpecificationDto)),
+            ("FalseSpecification", typeof(FalseSpecificationDto))
         };
     }
 }

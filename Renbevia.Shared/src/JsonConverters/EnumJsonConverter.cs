@@ -21,13 +21,13 @@ public class EnumJsonConverter<TEnum> : JsonConverter<TEnum>
         var enums = Enum.GetValues<TEnum>()
             .Select(static value => value.ToString())
             .Select(static name => typeof(TEnum).GetMember(name).First())
-            .Select(static member => (member, member.GetCustomAttribute<JsonPropertyAttribute>(false)?.PropertyName ?? member.Name))
-            .Select(static tuple => (Enum.Parse<TEnum>(tuple.Item1.Name), tuple.Item2))
+            .Select(static member => (Member: member, Name: member.GetCustomAttribute<JsonPropertyAttribute>(false)?.PropertyName ?? member.Name))
+            .Select(static tuple => (Value: Enum.Parse<TEnum>(tuple.Member.Name), tuple.Name))
             .ToList();
 
         // Values are nullable so a lookup miss returns null instead of a default member.
-        _toEnum = enums.ToDictionary(t => t.Item2, t => (TEnum?) t.Item1);
-        _toString = enums.ToDictionary(t => t.Item1, t => t.Item2);
+        _toEnum = enums.ToDictionary(t => t.Name, t => (TEnum?) t.Value);
+        _toString = enums.ToDictionary(t => t.Value, t => t.Name);
     }
 
     public int Count => _toEnum.Count;

@@ -88,7 +88,7 @@ public class SignalRActor : ReceiveActor, IWithTimers
             msg.MessageId, msg.Result.ToString(Newtonsoft.Json.Formatting.None)));
         Receive<CommandHeartbeat>(msg => _connection
             .InvokeAsync<CommandHeartbeatResult>(MessageNames.ClientToServer.COMMAND_HEARTBEAT, msg.MessageId)
-            .PipeTo(Self, success: result => (object)(result, msg.MessageId), failure: e => new Status.Failure(e)));
+            .PipeTo(Self, success: result => (result, msg.MessageId), failure: e => new Status.Failure(e)));
         // A command that the server no longer knows is cancelled.
         Receive<(CommandHeartbeatResult Result, int MessageId)>(msg =>
         {
