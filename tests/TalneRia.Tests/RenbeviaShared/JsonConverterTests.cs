@@ -61,10 +61,10 @@ public class JsonConverterTests
         Assert.Null(JsonConvert.DeserializeObject<Shape>("null", new ShapeConverter()));
         var shared = new SlowRootShapeConverter();
         var wrong = 0;
-        var threads = new[] { ("{\"width\":1}", typeof(Box)), ("{}", typeof(Circle)) }.Select(shape => new Thread(() =>
+        var threads = new[] { (Json: "{\"width\":1}", Type: typeof(Box)), (Json: "{}", Type: typeof(Circle)) }.Select(shape => new Thread(() =>
         {
             for (var i = 0; i < 50; i++)
-                if (JsonConvert.DeserializeObject<Shape>(shape.Item1, shared)!.GetType() != shape.Item2) Interlocked.Increment(ref wrong);
+                if (JsonConvert.DeserializeObject<Shape>(shape.Json, shared)!.GetType() != shape.Type) Interlocked.Increment(ref wrong);
         })).ToList();
         threads.ForEach(thread => thread.Start());
         threads.ForEach(thread => thread.Join());
