@@ -32,7 +32,7 @@ public class OptionCreationConverter<T> : CustomCreationConverter<Option<T>>
         // Any value other than Option<T> throws instead of being written.
         var option = value switch
         {
-            Option<T> some => some,
+            Option<T> typedValue => typedValue,
             _ => throw new InvalidOperationException("Expected an Option<T> object.")
         };
 
